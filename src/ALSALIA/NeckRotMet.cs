@@ -1,0 +1,26 @@
+using UnityEngine;
+
+namespace ALSALIA
+{
+    public class NeckRotMet : MonoBehaviour
+    {
+
+        [SerializeField]
+        private ALSALIAForms fms;
+
+        [SerializeField]
+        private Vector3 asd;
+
+        private void LateUpdate()
+        {
+            // Keeps only the parent's on-screen up direction, minus 90 so straight up reads 0
+            // degrees.
+            asd = transform.parent.rotation * Vector3.up;
+            asd.z = 0;
+            var _asd = Mathf.Atan2(asd.y, asd.x) * Mathf.Rad2Deg;
+            _asd -= 90;
+            // Adds the form's neck offset.
+            transform.eulerAngles = Vector3.forward *  _asd + fms.NeckRotater;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Plain Bullet with no extra behaviour of its own.
+/// </summary>
+public class Fire3 : Bullet {
+}
