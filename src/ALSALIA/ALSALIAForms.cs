@@ -218,7 +218,7 @@ namespace ALSALIA{
 				newRotsY = rotIIR.Put(setting.masRotY);
 				newRotsZ = rrIIR.Put(setting.masRotZ);
 				newNeckX = nnIIR.Put(setting.neckOffset);
-				newOffset = offsetIIR.Put(0.01f*(+Vector3.right*setting.offSetX+Vector3.up*setting.offSetY));
+				newOffset = offsetIIR.Put(0.01f*(Vector3.right*setting.offSetX+Vector3.up*setting.offSetY));
 				}
 			}
 		

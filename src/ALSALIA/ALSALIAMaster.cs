@@ -112,7 +112,7 @@ namespace ALSALIA{
 				}
 			
 			foreach(ALSALIAFmtManager.ALSALIAClothesTex mct2 in data.mct){
-				switch(mct2.pattern){
+				switch((CylPattern)mct2.pattern){
 					// ANY is built as a pair of leg cloths, LeftArm as both arms in two layers
 					// (_far 0 and 1), and any other pattern as body cloth.
 					case CylPattern.ANY:

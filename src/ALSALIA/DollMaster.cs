@@ -15,7 +15,8 @@ namespace ALSALIA
         LeftArm,
         RightArm,
         LeftLeg,
-        RightLeg
+        RightLeg,
+        ANY
     }
     /// <summary>
     /// Texture names are file names within a character folder. pattern and depth are plain ints as

@@ -1,6 +1,4 @@
 using UnityEngine;
-using TXT;
-using DG.Tweening;
 using System.Collections.Generic;
 namespace ALSALIA
 {

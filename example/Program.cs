@@ -1,0 +1,114 @@
+// The start: does the host's part that Unity does for the scripts. Loads a scene and turns typed
+// commands, one a line, into frames, input and UI events, printing what the screen would show.
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public static class Host{
+	public static void Main(string[] args){
+		Application.scenesFolder = "example/Scenes";
+		Application.LoadScene(args.Length > 0 ? args[0] : "TopMenu");
+		string line;
+		while((line = Console.ReadLine()) != null)Run(line);
+		}
+
+	/// <summary>Runs one command: frames, key, mouse, drag, set, call, show, clipboard, scene.</summary>
+	public static void Run(string line){
+		var w = line.Split(' ',StringSplitOptions.RemoveEmptyEntries);
+		if(w.Length == 0)return;
+		try{
+			switch(w[0]){
+				case "frames": Engine.Frames(int.Parse(w[1])); break;
+				case "key":
+					var key = Enum.Parse<KeyCode>(w[1]);
+					Input.SetKey(key,true);
+					Engine.Frames(w.Length > 2 ? int.Parse(w[2]) : 1);
+					Input.SetKey(key,false);
+					break;
+				case "mouse": Input.mousePosition = new Vector3(F(w[1]),F(w[2]),0); break;
+				case "drag": Drag(Find(w[1]),new Vector3(F(w[2]),F(w[3]),0)); break;
+				case "set": Set(Find(w[1]),string.Join(" ",w.Skip(2))); break;
+				case "call": Call(Find(w[1]),w[2],w.Length > 3 ? string.Join(" ",w.Skip(3)) : null); break;
+				case "show": Show(Find(w[1])); break;
+				case "clipboard":
+					if(w.Length > 1)GUIUtility.systemCopyBuffer = line.Substring(10);
+					else Console.WriteLine(GUIUtility.systemCopyBuffer);
+					break;
+				case "scene": Application.LoadScene(w[1]); break;
+				default: Console.WriteLine("unknown command: "+w[0]); break;
+				}
+			}catch(Exception e){
+			Console.WriteLine("error: "+(e is TargetInvocationException ? e.InnerException : e).Message);
+			}
+		}
+
+	static float F(string s){return float.Parse(s,CultureInfo.InvariantCulture);}
+
+	static GameObject Find(string name){
+		var g = Engine.Lookup(name);
+		if(g == null)throw new Exception("no object "+name);
+		return g;
+		}
+
+	static void Drag(GameObject g,Vector3 at){
+		Input.mousePosition = at;
+		var e = new PointerEventData{position = at};
+		foreach(var h in g.GetComponents<IBeginDragHandler>())h.OnBeginDrag(e);
+		foreach(var h in g.GetComponents<IDragHandler>())h.OnDrag(e);
+		foreach(var h in g.GetComponents<IEndDragHandler>())h.OnEndDrag(e);
+		}
+
+	static void Set(GameObject g,string value){
+		var input = g.GetComponent<InputField>();
+		var slider = g.GetComponent<Slider>();
+		var drop = g.GetComponent<Dropdown>();
+		if(input != null)input.text = value;
+		else if(slider != null)slider.value = F(value);
+		else if(drop != null)drop.value = int.Parse(value);
+		else throw new Exception(g.name+" has no InputField, Slider or Dropdown");
+		}
+
+	/// <summary>A button or UI event: a public method or property setter of a component, static ones too.</summary>
+	static void Call(GameObject g,string member,string arg){
+		const BindingFlags all = BindingFlags.Public|BindingFlags.Instance|BindingFlags.Static;
+		foreach(var c in g.GetComponents<Component>()){
+			var t = c.GetType();
+			var m = t.GetMethods(all).FirstOrDefault(x => x.Name == member && x.GetParameters().Length == (arg == null ? 0 : 1));
+			var p = t.GetProperty(member,all);
+			if(m != null){
+				var r = m.Invoke(m.IsStatic ? null : c,arg == null ? null : new[]{Arg(m.GetParameters()[0].ParameterType,arg)});
+				if(r is System.Collections.IEnumerator e)((MonoBehaviour)c).StartCoroutine(e);
+				else if(r != null)Console.WriteLine(r);
+				return;
+				}
+			if(p != null && arg != null && p.CanWrite){
+				p.SetValue(p.SetMethod.IsStatic ? null : c,Arg(p.PropertyType,arg));
+				return;
+				}
+			}
+		throw new Exception("no member "+member+" on "+g.name);
+		}
+	static object Arg(Type t,string s){
+		if(t.IsEnum)return Enum.Parse(t,s);
+		return Convert.ChangeType(s,t,CultureInfo.InvariantCulture);
+		}
+
+	static void Show(GameObject g){
+		var t = g.transform;
+		var path = g.name;
+		for(var p = t.parent;p != null;p = p.parent)path = p.name+"/"+path;
+		Console.WriteLine(path+(g.activeInHierarchy ? " active" : " inactive")+" position "+t.position+" euler "+t.eulerAngles+" scale "+t.localScale);
+		var text = g.GetComponent<Text>();
+		var input = g.GetComponent<InputField>();
+		var slider = g.GetComponent<Slider>();
+		var drop = g.GetComponent<Dropdown>();
+		if(text != null)Console.WriteLine("text: "+text.text);
+		if(input != null)Console.WriteLine("input: "+input.text);
+		if(slider != null)Console.WriteLine("slider: "+slider.value);
+		if(drop != null)Console.WriteLine("dropdown: "+drop.value+" of ["+string.Join(", ",drop.options.Select(o => o.text))+"]");
+		}
+	}

@@ -1,0 +1,60 @@
+// Stand-in for the Unity engine, which can't be had here.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine{
+	public class Component : Object{
+		public GameObject gameObject{get;internal set;}
+		public Transform transform{get{return gameObject.transform;}}
+		public override string name{get{return gameObject.name;}set{gameObject.name = value;}}
+		public string tag{get{return gameObject.tag;}set{gameObject.tag = value;}}
+		public T GetComponent<T>(){return gameObject.GetComponent<T>();}
+		public Component GetComponent(Type type){return gameObject.GetComponent(type);}
+		public T GetComponentInChildren<T>(){return gameObject.GetComponentInChildren<T>();}
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false){return gameObject.GetComponentsInChildren<T>(includeInactive);}
+		public bool CompareTag(string t){return gameObject.tag == t;}
+		}
+
+	public class Behaviour : Component{
+		public bool enabled = true;
+		public bool isActiveAndEnabled{get{return enabled && gameObject.activeInHierarchy;}}
+		internal bool awoken, started;
+		}
+
+	public class MonoBehaviour : Behaviour{
+		public static void print(object message){Debug.Log(message);}
+
+		public Coroutine StartCoroutine(IEnumerator routine){return Engine.StartCoroutine(this,routine);}
+		public Coroutine StartCoroutine(string methodName){
+			return StartCoroutine((IEnumerator)Engine.Find(GetType(),methodName).Invoke(this,null));
+			}
+		public void StopCoroutine(Coroutine routine){if(routine != null)routine.stopped = true;}
+		public void StopCoroutine(string methodName){
+			foreach(var c in Engine.coroutines)if(c.owner == this && c.method == methodName)c.stopped = true;
+			}
+		public void StopAllCoroutines(){
+			foreach(var c in Engine.coroutines)if(c.owner == this)c.stopped = true;
+			}
+		public void Invoke(string methodName,float time){
+			Engine.invokes.Add((this,methodName,Time.time+time));
+			}
+		public void CancelInvoke(){Engine.invokes.RemoveAll(i => i.Item1 == this);}
+		}
+
+	public class YieldInstruction{}
+	public class WaitForSeconds : YieldInstruction{
+		internal float seconds;
+		public WaitForSeconds(float seconds){this.seconds = seconds;}
+		}
+	public class WaitForEndOfFrame : YieldInstruction{}
+	public class Coroutine : YieldInstruction{
+		internal MonoBehaviour owner;
+		internal string method;
+		internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
+		internal object wait;
+		internal float until;
+		internal bool stopped, done;
+		}
+	}
