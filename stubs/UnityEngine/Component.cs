@@ -28,7 +28,9 @@ namespace UnityEngine{
 
 		public Coroutine StartCoroutine(IEnumerator routine){return Engine.StartCoroutine(this,routine);}
 		public Coroutine StartCoroutine(string methodName){
-			return StartCoroutine((IEnumerator)Engine.Find(GetType(),methodName).Invoke(this,null));
+			var c = StartCoroutine((IEnumerator)Engine.Find(GetType(),methodName).Invoke(this,null));
+			c.method = methodName;
+			return c;
 			}
 		public void StopCoroutine(Coroutine routine){if(routine != null)routine.stopped = true;}
 		public void StopCoroutine(string methodName){

@@ -177,7 +177,7 @@ namespace UnityEngine{
 			bool engine = from.GetType().Assembly == typeof(Object).Assembly;
 			for(var t = from.GetType();t != typeof(Behaviour) && t != typeof(Component) && t != typeof(object);t = t.BaseType){
 				foreach(var f in t.GetFields(Fields)){
-					if(f.IsInitOnly || f.IsLiteral || f.IsNotSerialized)continue;
+					if(f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute)))continue;
 					if(!engine && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)continue;
 					if(!Serializable(f.FieldType))continue;
 					f.SetValue(to,Copy(f.GetValue(from),map));
@@ -187,7 +187,7 @@ namespace UnityEngine{
 		static bool Serializable(Type t){
 			if(t.IsArray)return Serializable(t.GetElementType());
 			if(t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))return Serializable(t.GetGenericArguments()[0]);
-			return t.IsPrimitive || t.IsEnum || t == typeof(string) || t.IsValueType || typeof(Object).IsAssignableFrom(t) || t.IsSerializable;
+			return t.IsPrimitive || t.IsEnum || t == typeof(string) || t.IsValueType || typeof(Object).IsAssignableFrom(t) || t.IsDefined(typeof(SerializableAttribute),false);
 			}
 		static object Copy(object v,Dictionary<Object,Object> map){
 			if(v == null || v is string || v.GetType().IsValueType)return v;
