@@ -28,6 +28,10 @@ namespace UnityEngine{
 		public static void Blit(Texture source,RenderTexture dest,Material mat = null){
 			var from = source is RenderTexture r ? r.image : (Texture2D)source;
 			var to = dest == null ? Screen.image : dest.image;
+			if(from.width == to.width && from.height == to.height){
+				System.Array.Copy(from.pixels,to.pixels,to.pixels.Length);
+				return;
+				}
 			for(int y = 0;y < to.height;y++)for(int x = 0;x < to.width;x++)to.SetPixel(x,y,from.GetPixel(x*from.width/to.width,y*from.height/to.height));
 			}
 		}
