@@ -16,7 +16,7 @@ public class EditorRoom : MonoBehaviour {
 	IEnumerator Start () {
 
 		// The character data is read from a folder beside the project's data folder.
-		string filePath = "file://" + Application.dataPath + "/../CharaData/suzuranv2/data.json";
+		string filePath = "file://" + Application.dataPath + "/../CharaData/suzuranV2/data.json";
 
 		yield return StartCoroutine(mOperator.LoadCharacter(filePath));
 
