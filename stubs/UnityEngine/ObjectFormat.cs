@@ -168,6 +168,7 @@ namespace UnityEngine{
 			foreach(var c in src.components){
 				if(c is Transform)continue;
 				map[c] = g.Add(c.GetType());
+				if(c is Behaviour b)((Behaviour)map[c]).enabled = b.enabled;
 				}
 			foreach(var ch in src.transform.children)CloneTree(ch.gameObject,t,map);
 			return g;
