@@ -9,6 +9,9 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class Host{
+	// The scripts' assembly must be loaded before a scene names its types.
+	static Host(){Assembly.Load("Assembly-CSharp");}
+
 	public static void Main(string[] args){
 		Application.scenesFolder = "example/Scenes";
 		Application.LoadScene(args.Length > 0 ? args[0] : "TopMenu");

@@ -161,6 +161,7 @@ public class ViewerSystem : MonoBehaviour
         StartCoroutine(LoadMotion());
         //キャラ一覧を読み込み
         SetDropDown();
+        StartCoroutine(MyCounter());
     }
 
     /// <summary>
