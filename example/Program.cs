@@ -10,7 +10,6 @@ using UnityEngine.UI;
 
 public static class Host{
 	// The scripts' assembly must be loaded before a scene names its types.
-	static Host(){Assembly.Load("Assembly-CSharp");}
 
 	public static void Main(string[] args){
 		Application.scenesFolder = "example/Scenes";
