@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine.UI;
 
 public class MGUI : MonoBehaviour {
@@ -12,7 +13,6 @@ public class MGUI : MonoBehaviour {
     List<string> clibs = new List<string>();//chara_libs
 
     void Awake() {
-        // The dropdown setup is empty, so selector stays unfilled.
         SetDropDown();
     }
 
@@ -22,9 +22,26 @@ public class MGUI : MonoBehaviour {
     }
 
     private void SetDropDown() {
+        List<Dropdown.OptionData> options = new List<Dropdown.OptionData>();
+        // Entry 0 is the placeholder; clibs and options share indices.
+        clibs.Add( "choose a character" );
+        options.Add( new Dropdown.OptionData( "choose a character" ) );
+        foreach( var kore in Directory.GetDirectories( "CharaData/", "*", SearchOption.AllDirectories ) ) {
+            if( File.Exists( kore + "/data.json" ) ) {
+                clibs.Add( kore.Substring( 10 ) );
+                options.Add( new Dropdown.OptionData( kore.Substring( 10 ) ) );
+            }
+        }
+        selector.options = options;
+        nowPath = string.Empty + clibs[ 0 ];
     }
 
 
     public void OnValueChanged( int result ) {
+        if( result == 0 ) {
+            return;
+        }
+        nowPath = string.Empty + clibs[ result ];
+        mainSystem.Run( nowPath );
     }
 }

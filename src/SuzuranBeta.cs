@@ -63,6 +63,11 @@ public class SuzuranBeta : Lives {
     /// </summary>
     public void Run(string kore) {
         folderName = kore;
+        // A new pick replaces the character before it.
+        if (mOperator != null) {
+            Destroy(mOperator.gameObject);
+        }
+        loaded = false;
         StartCoroutine(LoadMethod());
     }
 
