@@ -6,7 +6,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
-using System.Threading.Tasks;
 
 namespace UnityEngine{
 	public class TextAsset : Object{
@@ -67,51 +66,43 @@ namespace UnityEngine{
 		public void Unload(bool unloadAllLoadedObjects){assets.Clear();}
 		}
 
-	/// <summary>Reads file:// URLs at once and fetches http(s) ones in the background.</summary>
+	/// <summary>Reads file:// URLs and fetches http(s) ones (through HttpClient.DefaultProxy, which
+	/// the http_proxy variable sets) at once, so runs repeat exactly: it is done when made.</summary>
 	public class WWW : IDisposable{
-		static HttpClient client = new HttpClient();
-		static Dictionary<string,AssetBundle> cache = new Dictionary<string,AssetBundle>();
-		Task<byte[]> task;
-		byte[] data;
+		static Dictionary<string,byte[]> cache = new Dictionary<string,byte[]>();
 		AssetBundle bundle;
+		string cacheKey;
 		public string url{get;}
 		public string error{get;private set;}
+		public byte[] bytes{get;private set;}
 
 		public WWW(string url){
 			this.url = url;
-			if(url.StartsWith("file://")){
-				try{
-					data = File.ReadAllBytes(url.Substring(7));
-					}catch(Exception e){
-					error = e.Message;
-					data = new byte[0];
+			try{
+				if(url.StartsWith("file://")){
+					bytes = File.ReadAllBytes(url.Substring(7));
+					}else{
+					using var client = new HttpClient();
+					bytes = client.GetByteArrayAsync(url).GetAwaiter().GetResult();
 					}
-				}else{
-				task = client.GetByteArrayAsync(url);
+				}catch(Exception e){
+				error = e.Message;
+				bytes = new byte[0];
 				}
 			}
+		WWW(string url,byte[] bytes){
+			this.url = url;
+			this.bytes = bytes;
+			}
+		/// <summary>A bundle downloaded before at this URL and version comes from the cache, with no request.</summary>
 		public static WWW LoadFromCacheOrDownload(string url,int version){
-			var w = new WWW(url);
-			if(cache.TryGetValue(url+"#"+version,out var b))w.bundle = b;
-			w.cacheKey = url+"#"+version;
+			var key = url+"#"+version;
+			var w = cache.TryGetValue(key,out var d) ? new WWW(url,d) : new WWW(url);
+			w.cacheKey = key;
 			return w;
 			}
-		string cacheKey;
 
-		public bool isDone{get{return data != null || task.IsCompleted;}}
-		public byte[] bytes{
-			get{
-				if(data == null){
-					try{
-						data = task.Result;
-						}catch(Exception e){
-						error = e.InnerException?.Message ?? e.Message;
-						data = new byte[0];
-						}
-					}
-				return data;
-				}
-			}
+		public bool isDone{get{return true;}}
 		public string text{get{return Encoding.UTF8.GetString(bytes);}}
 		public Texture2D texture{
 			get{
@@ -123,8 +114,8 @@ namespace UnityEngine{
 		public AssetBundle assetBundle{
 			get{
 				if(bundle == null && bytes.Length > 0){
-					bundle = new AssetBundle(bytes);
-					if(cacheKey != null)cache[cacheKey] = bundle;
+					bundle = new AssetBundle(bytes){name = Path.GetFileName(url)};
+					if(cacheKey != null)cache[cacheKey] = bytes;
 					}
 				return bundle;
 				}
