@@ -72,6 +72,7 @@ namespace UnityEngine{
 		static Dictionary<string,Type> types = new Dictionary<string,Type>();
 		internal static Type FindType(string name){
 			if(types.TryGetValue(name,out var t))return t;
+			Assembly.Load("Assembly-CSharp");
 			var all = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => {try{return a.GetTypes();}catch(ReflectionTypeLoadException ex){return ex.Types.Where(x => x != null).ToArray();}}).Where(x => typeof(Component).IsAssignableFrom(x)).ToList();
 			t = all.FirstOrDefault(x => x.FullName == name) ?? all.FirstOrDefault(x => x.Name == name);
 			if(t == null)throw new Exception("unknown component type "+name);
