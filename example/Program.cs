@@ -32,7 +32,7 @@ public static class Host{
 				case "mouse": Input.mousePosition = new Vector3(F(w[1]),F(w[2]),0); break;
 				case "drag": Drag(Find(w[1]),new Vector3(F(w[2]),F(w[3]),0)); break;
 				case "set": Set(Find(w[1]),string.Join(" ",w.Skip(2))); break;
-				case "call": Call(Find(w[1]),w[2],w.Length > 3 ? string.Join(" ",w.Skip(3)) : null); break;
+				case "call": Call(Find(w[1]),w[2],w.Skip(3).ToArray()); break;
 				case "show": Show(Find(w[1])); break;
 				case "clipboard":
 					if(w.Length > 1)GUIUtility.systemCopyBuffer = line.Substring(10);
@@ -72,28 +72,55 @@ public static class Host{
 		else throw new Exception(g.name+" has no InputField, Slider or Dropdown");
 		}
 
-	/// <summary>A button or UI event: a public method or property setter of a component, static ones too.</summary>
-	static void Call(GameObject g,string member,string arg){
+	/// <summary>A button or UI event: a public method (optional parameters may be left out), or a
+	/// property setter or getter, of a component, static ones too. A method of one parameter takes
+	/// the rest of the line; overloads taking engine objects are tried last.</summary>
+	static void Call(GameObject g,string member,string[] args){
 		const BindingFlags all = BindingFlags.Public|BindingFlags.Instance|BindingFlags.Static;
+		int n = args.Length;
 		foreach(var c in g.GetComponents<Component>()){
 			var t = c.GetType();
-			var m = t.GetMethods(all).FirstOrDefault(x => x.Name == member && x.GetParameters().Length == (arg == null ? 0 : 1));
+			var ms = t.GetMethods(all).Where(x => x.Name == member).OrderBy(x => x.GetParameters().Count(q => typeof(UnityEngine.Object).IsAssignableFrom(q.ParameterType)));
+			var m = ms.FirstOrDefault(x => x.GetParameters().Count(q => !q.IsOptional) <= n && n <= x.GetParameters().Length)
+				?? ms.FirstOrDefault(x => x.GetParameters().Length == 1 && n > 1);
 			var p = t.GetProperty(member,all);
 			if(m != null){
-				var r = m.Invoke(m.IsStatic ? null : c,arg == null ? null : new[]{Arg(m.GetParameters()[0].ParameterType,arg)});
+				var ps = m.GetParameters();
+				var values = ps.Length == 1 && n > 1 ? new[]{Arg(ps[0].ParameterType,string.Join(" ",args))} : ps.Select((q,i) => i < n ? Arg(q.ParameterType,args[i]) : q.DefaultValue).ToArray();
+				var r = m.Invoke(m.IsStatic ? null : c,values);
 				if(r is System.Collections.IEnumerator e)((MonoBehaviour)c).StartCoroutine(e);
 				else if(r != null)Console.WriteLine(r);
 				return;
 				}
-			if(p != null && arg != null && p.CanWrite){
-				p.SetValue(p.SetMethod.IsStatic ? null : c,Arg(p.PropertyType,arg));
+			if(p != null && n > 0 && p.CanWrite){
+				p.SetValue(p.SetMethod.IsStatic ? null : c,Arg(p.PropertyType,string.Join(" ",args)));
+				return;
+				}
+			if(p != null && n == 0 && p.CanRead){
+				Console.WriteLine(p.GetValue(p.GetMethod.IsStatic ? null : c) ?? "null");
 				return;
 				}
 			}
 		throw new Exception("no member "+member+" on "+g.name);
 		}
+	/// <summary>An argument: a Vector3 as x,y,z; an engine object as the name of an object, giving
+	/// its component of that type or a component's property of that type.</summary>
 	static object Arg(Type t,string s){
 		if(t.IsEnum)return Enum.Parse(t,s);
+		if(t == typeof(Vector3)){
+			var v = s.Split(',').Select(F).ToArray();
+			return new Vector3(v[0],v[1],v[2]);
+			}
+		if(typeof(UnityEngine.Object).IsAssignableFrom(t)){
+			var g = Find(s);
+			if(t == typeof(GameObject))return g;
+			foreach(var c in g.GetComponents<Component>()){
+				if(t.IsInstanceOfType(c))return c;
+				var p = c.GetType().GetProperties().FirstOrDefault(x => x.PropertyType == t && x.CanRead);
+				if(p != null)return p.GetValue(c);
+				}
+			throw new Exception(s+" has no "+t.Name);
+			}
 		return Convert.ChangeType(s,t,CultureInfo.InvariantCulture);
 		}
 
