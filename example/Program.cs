@@ -9,8 +9,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class Host{
-	// The scripts' assembly must be loaded before a scene names its types.
-
 	public static void Main(string[] args){
 		Application.scenesFolder = "example/Scenes";
 		Application.LoadScene(args.Length > 0 ? args[0] : "TopMenu");
