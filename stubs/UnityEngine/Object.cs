@@ -31,6 +31,8 @@ namespace UnityEngine{
 			var go = original as GameObject ?? ((Component)original).gameObject;
 			var copy = ObjectFormat.Clone(go,null);
 			copy.name = go.name+"(Clone)";
+			copy.transform.localPosition = go.transform.position;
+			copy.transform.localRotation = go.transform.rotation;
 			Engine.Bring(copy);
 			if(original is GameObject)return copy;
 			return copy.components[go.components.IndexOf((Component)original)];
