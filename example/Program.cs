@@ -24,10 +24,10 @@ public static class Host{
 			switch(w[0]){
 				case "frames": Engine.Frames(int.Parse(w[1])); break;
 				case "key":
-					var key = Enum.Parse<KeyCode>(w[1]);
-					Input.SetKey(key,true);
+					var keys = w[1].Split('+').Select(Enum.Parse<KeyCode>).ToArray();
+					foreach(var k in keys)Input.SetKey(k,true);
 					Engine.Frames(w.Length > 2 ? int.Parse(w[2]) : 1);
-					Input.SetKey(key,false);
+					foreach(var k in keys)Input.SetKey(k,false);
 					break;
 				case "mouse": Input.mousePosition = new Vector3(F(w[1]),F(w[2]),0); break;
 				case "drag": Drag(Find(w[1]),new Vector3(F(w[2]),F(w[3]),0)); break;

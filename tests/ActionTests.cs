@@ -135,6 +135,15 @@ public class ActionTests : World{
 		}
 
 	[Fact]
+	public void DownAndZShootsCrouchingAndLower(){
+		var p = Start();
+		Host.Run("key DownArrow+Z 1");
+		Assert.Equal("shagamiShot",Motion(p));
+		Host.Run("key DownArrow 10");
+		Assert.Equal(0.65f,Engine.Lookup("Fire1(Clone)").transform.position.y,3);
+		}
+
+	[Fact]
 	public void ZDuringADashBurnsIntoTheTargetThenWaits(){
 		var p = Start();
 		var target = Engine.Lookup("Target").transform;
