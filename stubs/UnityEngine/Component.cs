@@ -14,12 +14,10 @@ namespace UnityEngine{
 		public Component GetComponent(Type type){return gameObject.GetComponent(type);}
 		public T GetComponentInChildren<T>(){return gameObject.GetComponentInChildren<T>();}
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false){return gameObject.GetComponentsInChildren<T>(includeInactive);}
-		public bool CompareTag(string t){return gameObject.tag == t;}
 		}
 
 	public class Behaviour : Component{
 		public bool enabled = true;
-		public bool isActiveAndEnabled{get{return enabled && gameObject.activeInHierarchy;}}
 		internal bool awoken, started;
 		}
 
@@ -36,13 +34,9 @@ namespace UnityEngine{
 		public void StopCoroutine(string methodName){
 			foreach(var c in Engine.coroutines)if(c.owner == this && c.method == methodName)c.stopped = true;
 			}
-		public void StopAllCoroutines(){
-			foreach(var c in Engine.coroutines)if(c.owner == this)c.stopped = true;
-			}
 		public void Invoke(string methodName,float time){
 			Engine.invokes.Add((this,methodName,Time.time+time));
 			}
-		public void CancelInvoke(){Engine.invokes.RemoveAll(i => i.Item1 == this);}
 		}
 
 	public class YieldInstruction{}

@@ -97,13 +97,13 @@ namespace UnityEngine{
 			foreach(var c in g.components.ToArray())Awake(c);
 			foreach(var t in g.transform.children.ToArray())Wake(t.gameObject);
 			}
-		/// <summary>Brings an object built from a prefab or scene to life.</summary>
-		internal static void Bring(GameObject g){
-			foreach(var o in All(g)){
+		/// <summary>Brings objects built from a prefab or scene to life: all are live before any wakes.</summary>
+		internal static void Bring(params GameObject[] roots){
+			foreach(var o in roots.SelectMany(All)){
 				o.live = true;
 				objects.Add(o);
 				}
-			Wake(g);
+			foreach(var g in roots)Wake(g);
 			}
 		internal static IEnumerable<GameObject> All(GameObject g){
 			yield return g;
@@ -184,13 +184,13 @@ namespace UnityEngine{
 	public static class Time{
 		static int frames;
 		public static int captureFramerate;
-		public static int frameCount{get{return frames;}}
-		public static float deltaTime{get{return captureFramerate > 0 ? 1.0f/captureFramerate : 1.0f/60.0f;}}
+		static double step{get{return captureFramerate > 0 ? 1.0/captureFramerate : 1.0/60.0;}}
+		public static float deltaTime{get{return (float)step;}}
 		static double now;
 		public static float time{get{return (float)now;}}
 		public static float realtimeSinceStartup{get{return (float)now;}}
 		internal static void Advance(){
-			if(frames > 0)now += captureFramerate > 0 ? 1.0/captureFramerate : 1.0/60.0;
+			if(frames > 0)now += step;
 			frames++;
 			}
 		}
@@ -198,7 +198,6 @@ namespace UnityEngine{
 	public static class Debug{
 		public static void Log(object message){Console.WriteLine(message);}
 		public static void LogWarning(object message){Console.WriteLine("Warning: "+message);}
-		public static void LogError(object message){Console.WriteLine("Error: "+message);}
 		public static void LogException(Exception e){Console.WriteLine("Exception: "+e);}
 		}
 	}

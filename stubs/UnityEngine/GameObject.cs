@@ -8,7 +8,6 @@ namespace UnityEngine{
 		internal List<Component> components = new List<Component>();
 		internal bool activeSelf0 = true, live, keep;
 		public string tag = "Untagged";
-		public int layer;
 
 		public GameObject() : this("New Game Object"){}
 		public GameObject(string name){
@@ -26,7 +25,6 @@ namespace UnityEngine{
 		public GameObject gameObject{get{return this;}}
 		public bool activeSelf{get{return activeSelf0;}}
 		public bool activeInHierarchy{get{return activeSelf0 && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);}}
-		public bool CompareTag(string t){return tag == t;}
 
 		public void SetActive(bool value){
 			if(activeSelf0 == value)return;
@@ -71,13 +69,6 @@ namespace UnityEngine{
 				if(includeInactive || ch.gameObject.activeSelf)ret.AddRange(ch.gameObject.GetComponentsInChildren<T>(includeInactive));
 				}
 			return ret.ToArray();
-			}
-
-		public static GameObject Find(string path){
-			foreach(var g in Engine.objects.ToArray()){
-				if(g.activeInHierarchy && (g.name == path || g.transform.Path() == path))return g;
-				}
-			return null;
 			}
 
 		internal override void DestroyNow(){

@@ -14,7 +14,6 @@ namespace UnityEngine{
 		public int[] triangles{get{return (int[])t.Clone();}set{t = (int[])value.Clone();}}
 		public Color[] colors{get{return (Color[])c.Clone();}set{c = (Color[])value.Clone();}}
 		public void RecalculateBounds(){}
-		public void RecalculateNormals(){}
 		}
 
 	public class MeshFilter : Component{

@@ -27,11 +27,7 @@ namespace UnityEngine{
 				var r = roots.Find(g => g.name == parts[0]);
 				return r == null || parts.Length == 1 ? r : r.transform.Find(parts[1])?.gameObject;
 				});
-			foreach(var g in roots.SelectMany(Engine.All)){
-				g.live = true;
-				Engine.objects.Add(g);
-				}
-			foreach(var g in roots)Engine.Wake(g);
+			Engine.Bring(roots.ToArray());
 			}
 
 		static GameObject Resolve(GameObject root,string path){
@@ -155,7 +151,7 @@ namespace UnityEngine{
 			return copy;
 			}
 		static GameObject CloneTree(GameObject src,Transform parent,Dictionary<Object,Object> map){
-			var g = new GameObject(src.name,true){tag = src.tag,layer = src.layer,activeSelf0 = src.activeSelf0};
+			var g = new GameObject(src.name,true){tag = src.tag,activeSelf0 = src.activeSelf0};
 			map[src] = g;
 			var t = g.transform;
 			map[src.transform] = t;

@@ -1,9 +1,8 @@
 // Stand-in for the Unity engine, which can't be had here.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine{
-	public class Transform : Component, IEnumerable{
+	public class Transform : Component{
 		internal Transform parent0;
 		internal List<Transform> children = new List<Transform>();
 		public Vector3 localPosition = Vector3.zero;
@@ -13,8 +12,6 @@ namespace UnityEngine{
 		public Transform parent{get{return parent0;}set{SetParent(value,true);}}
 		public Transform root{get{return parent0 == null ? this : parent0.root;}}
 		public int childCount{get{return children.Count;}}
-		public Transform GetChild(int index){return children[index];}
-		public IEnumerator GetEnumerator(){return children.ToArray().GetEnumerator();}
 
 		public void SetParent(Transform p,bool worldPositionStays = true){
 			Vector3 pos = position, sc = lossyScale;
@@ -41,9 +38,6 @@ namespace UnityEngine{
 		public Vector3 eulerAngles{get{return rotation.eulerAngles;}set{rotation = Quaternion.Euler(value);}}
 		public Vector3 localEulerAngles{get{return localRotation.eulerAngles;}set{localRotation = Quaternion.Euler(value);}}
 		public Vector3 lossyScale{get{return parent0 == null ? localScale : Vector3.Scale(parent0.lossyScale,localScale);}}
-		public Vector3 forward{get{return rotation*Vector3.forward;}}
-		public Vector3 up{get{return rotation*Vector3.up;}}
-		public Vector3 right{get{return rotation*Vector3.right;}}
 
 		public Vector3 TransformPoint(Vector3 p){
 			p = localPosition+localRotation*Vector3.Scale(localScale,p);
@@ -55,7 +49,6 @@ namespace UnityEngine{
 			return new Vector3(Div(p.x,localScale.x),Div(p.y,localScale.y),Div(p.z,localScale.z));
 			}
 		public Vector3 TransformVector(Vector3 v){return TransformPoint(v)-TransformPoint(Vector3.zero);}
-		public Vector3 TransformDirection(Vector3 v){return rotation*v;}
 
 		public Transform Find(string path){
 			Transform t = this;
