@@ -28,6 +28,12 @@ public class ActionTests : World{
 		try{foreach(var l in lines)Host.Run(l);}finally{Console.SetOut(was);}
 		return w.ToString();
 		}
+	/// <summary>A double tap: a short press, a pause, then the key held.</summary>
+	static void DoubleTap(string key,int hold){
+		Host.Run("key "+key+" 2");
+		Host.Run("frames 3");
+		Host.Run("key "+key+" "+hold);
+		}
 	static float Peak(Transform t,int frames){
 		float m = 0;
 		for(int i = 0;i < frames;i++){
@@ -84,9 +90,7 @@ public class ActionTests : World{
 		Host.Run("key UpArrow 20");
 		Assert.Equal("FLY",Mode(p));
 		Assert.Equal("fly",Motion(p));
-		Host.Run("key RightArrow 2");
-		Host.Run("frames 3");
-		Host.Run("key RightArrow 20");
+		DoubleTap("RightArrow",20);
 		Assert.Equal("FLYDASH",Mode(p));
 		Assert.Equal("Dash",Motion(p));
 		Host.Run("frames 300");
@@ -97,9 +101,7 @@ public class ActionTests : World{
 	[Fact]
 	public void ADoubleTapStartsTheDashAndReleaseSlides(){
 		var p = Start();
-		Host.Run("key RightArrow 2");
-		Host.Run("frames 3");
-		Host.Run("key RightArrow 30");
+		DoubleTap("RightArrow",30);
 		Assert.Equal("DASH",Mode(p));
 		Assert.Equal("run",Motion(p));
 		Assert.True(p.transform.position.x > 0.8f);
@@ -148,9 +150,7 @@ public class ActionTests : World{
 		var p = Start();
 		var target = Engine.Lookup("Target").transform;
 		var burning = Engine.Lookup("Player/Burning");
-		Host.Run("key LeftArrow 2");
-		Host.Run("frames 3");
-		Host.Run("key LeftArrow 10");
+		DoubleTap("LeftArrow",10);
 		var log = Out("key Z 1","frames 2");
 		Assert.Equal("BURNING",Mode(p));
 		Assert.Equal("Rush",Motion(p));

@@ -59,6 +59,13 @@ public class SoundTests : World,IDisposable{
 		Assert.Equal(want.Select(w => w.Item1),got.Select(g => g.Item1));
 		for(int i = 0;i < want.Length;i++)Assert.InRange(got[i].Item2,want[i].Item2-0.001f,want[i].Item2+0.02f);
 		}
+	/// <summary>Writes the test's BPM file and clips under Resources, loads the scene and Rez's data.</summary>
+	void LoadTestData(){
+		Directory.CreateDirectory(Path.Combine(res,"SoundTest/sound"));
+		foreach(var f in Data())File.WriteAllBytes(Path.Combine(res,"SoundTest/sound",f.Key),f.Value);
+		Scene();
+		Rez.LoadJson("SoundTest");
+		}
 	void Run(){
 		Rez.Run();
 		t0 = Time.time;
@@ -71,10 +78,7 @@ public class SoundTests : World,IDisposable{
 
 	[Fact]
 	public void RezPlaysPartsByBPMAndMovesToTheNextPhaseAfterNext(){
-		Directory.CreateDirectory(Path.Combine(res,"SoundTest/sound"));
-		foreach(var f in Data())File.WriteAllBytes(Path.Combine(res,"SoundTest/sound",f.Key),f.Value);
-		Scene();
-		Rez.LoadJson("SoundTest");
+		LoadTestData();
 		Assert.Equal(4,Rez.PartTime);
 		Run();
 		// The head is two seconds after Run and partTime beats more; a2 comes firstSeq beats later.
@@ -92,10 +96,7 @@ public class SoundTests : World,IDisposable{
 
 	[Fact]
 	public void SetTaskPlaysOnItsBeatUntilItsCountRunsOut(){
-		Directory.CreateDirectory(Path.Combine(res,"SoundTest/sound"));
-		foreach(var f in Data())File.WriteAllBytes(Path.Combine(res,"SoundTest/sound",f.Key),f.Value);
-		Scene();
-		Rez.LoadJson("SoundTest");
+		LoadTestData();
 		Run();
 		Plays(4.1f);
 		Rez.SetTask("hit",8);
