@@ -8,9 +8,9 @@ using Xunit;
 
 /// <summary>The ActionTest and Chimera scenes, driven through the example's commands.</summary>
 public class ActionTests : World{
-	static Component Start(string scene = "ActionTest",string player = "Player"){
+	static Component Start(string scene = "ActionTest",string player = "Player",int frames = 150){
 		Host.Run("scene "+scene);
-		Host.Run("frames 150");
+		Host.Run("frames "+frames);
 		return Engine.Lookup(player).GetComponents<Component>().First(c => c is Lives);
 		}
 	static object Get(object o,string name){
@@ -185,20 +185,21 @@ public class ActionTests : World{
 		}
 
 	[Fact]
-	public void TheSelectorListsCharactersAndAPickReplacesThePlayersOne(){
-		var p = Start();
+	public void TheSelectorListsCharactersAndAPickDuringTheFirstLoadReplacesIt(){
+		var p = Start(frames: 2);
 		var names = Engine.Lookup("MGUI/Selector").GetComponent<Dropdown>().options.Select(o => o.text).ToList();
 		Assert.Equal(new[]{"Chimera","choose a character","suzuranV2"},names.OrderBy(n => n,StringComparer.Ordinal));
 		Assert.Equal("choose a character",names[0]);
-		var before = Get(p,"mOperator");
-		Host.Run("call MGUI OnValueChanged 0");
-		Host.Run("frames 150");
-		Assert.Same(before,Get(p,"mOperator"));
-		Host.Run("call MGUI OnValueChanged "+names.IndexOf("Chimera"));
-		Host.Run("frames 150");
+		var log = Out("call MGUI OnValueChanged "+names.IndexOf("Chimera"),"frames 150");
+		Assert.DoesNotContain("Exception",log);
 		Assert.Equal("Chimera",Get(p,"folderName"));
 		Assert.Equal(1,Engine.Lookup("Player/eee").transform.childCount);
 		Assert.Equal("stand",Motion(p));
+		var before = Get(p,"mOperator");
+		Host.Run("call MGUI OnValueChanged 0");
+		Host.Run("key RightArrow 30");
+		Assert.Same(before,Get(p,"mOperator"));
+		Assert.Equal("walk",Motion(p));
 		}
 
 	[Fact]

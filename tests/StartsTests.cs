@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -24,12 +25,17 @@ public class StartsTests : World, IDisposable{
 		}
 
 	[Fact]
-	public void CHsAKeyTurnsAndSaves36Screenshots(){
+	public void CHsAKeyTurnsAndSaves36ScreenshotsTenFramesApart(){
 		foreach(var f in Pngs("Record"))File.Delete(f);
 		Host.Run("scene CH");
 		Host.Run("frames 120");
 		Host.Run("key A");
-		Host.Run("frames 370");
+		var at = new List<int>();
+		for(int f = 0;f < 370;f++){
+			while(at.Count < Pngs("Record").Length)at.Add(f);
+			Host.Run("frames 1");
+			}
+		Assert.Equal(Enumerable.Range(0,36).Select(i => 1+10*i),at);
 		var saved = Pngs("Record").Select(Path.GetFileName).OrderBy(n => n).ToArray();
 		foreach(var f in Pngs("Record"))File.Delete(f);
 		Assert.Equal(Enumerable.Range(0,36).Select(i => "asd"+i.ToString("D2")+".png"),saved);

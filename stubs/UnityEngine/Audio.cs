@@ -25,9 +25,10 @@ namespace UnityEngine{
 
 	/// <summary>Plays nothing: a play prints a line naming the clip.</summary>
 	public class AudioSource : Behaviour{
-		public AudioClip clip;
-		public float volume = 1.0f, spatialBlend;
-		public bool loop;
+		public AudioClip clip{get;set;}
+		public float volume{get;set;} = 1.0f;
+		public float spatialBlend{get;set;}
+		public bool loop{get;set;}
 		public bool isPlaying{get;private set;}
 		public void Play(){
 			isPlaying = true;

@@ -51,6 +51,7 @@ namespace UnityEngine{
 		internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal object wait;
 		internal float until;
+		internal int frame;
 		internal bool stopped, done;
 		}
 	}

@@ -111,7 +111,7 @@ namespace UnityEngine{
 			}
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner,IEnumerator routine){
-			var c = new Coroutine{owner = owner};
+			var c = new Coroutine{owner = owner,frame = Time.frames};
 			c.stack.Push(routine);
 			coroutines.Add(c);
 			Step(c);
@@ -127,10 +127,10 @@ namespace UnityEngine{
 			foreach(var c in coroutines.ToArray()){
 				if(c.done)continue;
 				if(c.stopped || c.owner.destroyed || !c.owner.gameObject.activeInHierarchy){
-					End(c);
+					coroutines.Remove(c);
 					continue;
 					}
-				if(which(c) && Ready(c))Step(c);
+				if(which(c) && Ready(c) && (c.frame < Time.frames || c.wait is WaitForEndOfFrame))Step(c);
 				}
 			}
 		static void End(Coroutine c){
@@ -182,7 +182,7 @@ namespace UnityEngine{
 		}
 
 	public static class Time{
-		static int frames;
+		internal static int frames;
 		public static int captureFramerate;
 		static double step{get{return captureFramerate > 0 ? 1.0/captureFramerate : 1.0/60.0;}}
 		public static float deltaTime{get{return (float)step;}}
