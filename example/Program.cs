@@ -16,7 +16,9 @@ public static class Host{
 		while((line = Console.ReadLine()) != null)Run(line);
 		}
 
-	/// <summary>Runs one command: frames, key, mouse, drag, set, call, show, clipboard, scene.</summary>
+	/// <summary>
+	/// Runs one command: frames, key, mouse, drag, set, call, show, clipboard, scene.
+	/// </summary>
 	public static void Run(string line){
 		var w = line.Split(' ',StringSplitOptions.RemoveEmptyEntries);
 		if(w.Length == 0)return;
@@ -72,9 +74,11 @@ public static class Host{
 		else throw new Exception(g.name+" has no InputField, Slider or Dropdown");
 		}
 
-	/// <summary>A button or UI event: a public method (optional parameters may be left out), or a
+	/// <summary>
+	/// A button or UI event: a public method (optional parameters may be left out), or a
 	/// property setter or getter, of a component, static ones too. A method of one parameter takes
-	/// the rest of the line; overloads taking engine objects are tried last.</summary>
+	/// the rest of the line; overloads taking engine objects are tried last.
+	/// </summary>
 	static void Call(GameObject g,string member,string[] args){
 		const BindingFlags all = BindingFlags.Public|BindingFlags.Instance|BindingFlags.Static;
 		int n = args.Length;
@@ -103,17 +107,17 @@ public static class Host{
 			}
 		throw new Exception("no member "+member+" on "+g.name);
 		}
-	/// <summary>An argument: a Vector3 as x,y,z; an engine object as the name of an object, giving
-	/// its component of that type or a component's property of that type.</summary>
+	/// <summary>
+	/// An argument: a Vector3 as x,y,z; an engine object as the name of an object, giving
+	/// its component of that type or a component's property of that type.
+	/// </summary>
 	static object Arg(Type t,string s){
-		if(t.IsEnum)return Enum.Parse(t,s);
 		if(t == typeof(Vector3)){
 			var v = s.Split(',').Select(F).ToArray();
 			return new Vector3(v[0],v[1],v[2]);
 			}
 		if(typeof(UnityEngine.Object).IsAssignableFrom(t)){
 			var g = Find(s);
-			if(t == typeof(GameObject))return g;
 			foreach(var c in g.GetComponents<Component>()){
 				if(t.IsInstanceOfType(c))return c;
 				var p = c.GetType().GetProperties().FirstOrDefault(x => x.PropertyType == t && x.CanRead);

@@ -6,7 +6,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The ActionTest and Chimera scenes, driven through the example's commands.</summary>
+/// <summary>
+/// The ActionTest and Chimera scenes, driven through the example's commands.
+/// </summary>
 public class ActionTests : World{
 	static Component Start(string scene = "ActionTest",string player = "Player",int frames = 150){
 		Host.Run("scene "+scene);
@@ -28,7 +30,9 @@ public class ActionTests : World{
 		try{foreach(var l in lines)Host.Run(l);}finally{Console.SetOut(was);}
 		return w.ToString();
 		}
-	/// <summary>A double tap: a short press, a pause, then the key held.</summary>
+	/// <summary>
+	/// A double tap: a short press, a pause, then the key held.
+	/// </summary>
 	static void DoubleTap(string key,int hold){
 		Host.Run("key "+key+" 2");
 		Host.Run("frames 3");
@@ -201,6 +205,26 @@ public class ActionTests : World{
 		Assert.Same(before,Get(p,"mOperator"));
 		Assert.Equal("walk",Motion(p));
 		}
+
+	[Fact]
+	public void RSavesEveryThirdFrameForTwelveSecondsFromASecondLater(){
+		Start(frames: 1);
+		Screen.SetResolution(64,40,false);
+		try{
+			Host.Run("key R");
+			Host.Run("frames 59");
+			Assert.Empty(Shots());
+			// A second of 1/60 s frames comes to 60 or 61 as float rounding goes.
+			Host.Run("frames 2");
+			Assert.Equal(new[]{"test0000.png"},Shots());
+			Host.Run("frames 720");
+			Assert.Equal(Enumerable.Range(0,240).Select(i => "test"+(3*i).ToString("D4")+".png"),Shots());
+			}finally{
+			foreach(var f in Directory.GetFiles("Record","test*.png"))File.Delete(f);
+			Screen.SetResolution(1024,640,false);
+			}
+		}
+	static string[] Shots(){return Directory.GetFiles("Record","test*.png").Select(Path.GetFileName).OrderBy(n => n).ToArray();}
 
 	[Fact]
 	public void ChimeraWalksJumpsAndAttacksInTheAir(){

@@ -8,7 +8,9 @@ using ALSALIAInterface;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Character loading and motion playback through ALSALIAOperator, as SuzuranBeta and CH join it.</summary>
+/// <summary>
+/// Character loading and motion playback through ALSALIAOperator, as SuzuranBeta and CH join it.
+/// </summary>
 public class LoadingTests : World,IDisposable{
 	ALSALIAOperator op;
 	ALSALIAMaster master;
@@ -35,7 +37,9 @@ public class LoadingTests : World,IDisposable{
 		File.WriteAllBytes(path,t.EncodeToPNG());
 		}
 	const string Pose = "{{\"speed\":100,\"waitMS\":{0},\"masRotZ\":{1},\"offSetX\":{2},\"leftHand1Z\":{3},\"rightHand1Z\":{4},\"leftLeg1X\":{5}}}";
-	/// <summary>A character with a hair morph map (green fulcrum over a blue blend), a body width map with an opaque silhouette up to its top row, and its morph map; and a motion file.</summary>
+	/// <summary>
+	/// A character with a hair morph map (green fulcrum over a blue blend), a body width map with an opaque silhouette up to its top row, and its morph map; and a motion file.
+	/// </summary>
 	void MakeTest(){
 		dir = Path.Combine(Path.GetTempPath(),"alsalia-"+Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
@@ -138,7 +142,9 @@ public class LoadingTests : World,IDisposable{
 		Assert.Equal(-x,op.Offset.x,3);
 		}
 
-	/// <summary>The face cell (0 open .. 2 closed) shown after each motion tick.</summary>
+	/// <summary>
+	/// The face cell (0 open .. 2 closed) shown after each motion tick.
+	/// </summary>
 	int[] Blinks(int ticks){
 		var uv = op.transform.Find("BaseP/TargetEarth/Earth/Hip/Center/Beat1/Spine/Neck/Beat2/Head/FaceMirror/FaceQuad").GetComponent<MeshFilter>();
 		var ret = new int[ticks];

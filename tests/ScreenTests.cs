@@ -6,20 +6,26 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The three screens, driven through their scenes with the example's commands.</summary>
+/// <summary>
+/// The three screens, driven through their scenes with the example's commands.
+/// </summary>
 public class ScreenTests : World{
 	static void Run(params string[] lines){foreach(var l in lines)Host.Run(l);}
 	static T Get<T>(string name){return Engine.Lookup(name).GetComponent<T>();}
 	static string Help{get{return Get<Text>("Help").text;}}
 	static float Yaw{get{return Engine.Lookup("TargetEarth").transform.eulerAngles.y;}}
 
-	/// <summary>Opens a screen and loads Chimera from its character list.</summary>
+	/// <summary>
+	/// Opens a screen and loads Chimera from its character list.
+	/// </summary>
 	static void Load(string scene,string screen){
 		Run("scene "+scene,"frames 10","call "+screen+" OnValueChanged 1");
 		for(int i = 0;i < 300 && !Engine.Lookup("UI").activeSelf;i++)Engine.Frame();
 		Assert.True(Engine.Lookup("UI").activeSelf);
 		}
-	/// <summary>Frames until the help text says an export is done; how many it took.</summary>
+	/// <summary>
+	/// Frames until the help text says an export is done; how many it took.
+	/// </summary>
 	static int Finish(){
 		int n = 0;
 		while(n < 300 && !Help.StartsWith("Export")){Engine.Frame();n++;}
@@ -35,7 +41,6 @@ public class ScreenTests : World{
 	[InlineData("MotionEditor","MotionEditorK",512)]
 	[InlineData("ActionTest","ActionTest",1024)]
 	public void MenuButtonsOpenTheirScreens(string button,string scene,int width){
-		if(!File.Exists("example/Scenes/"+scene+".json"))return;
 		Run("scene TopMenu","call Menu "+button);
 		Assert.Equal("TopMenu",Application.loadedLevelName);
 		Run("frames 1");

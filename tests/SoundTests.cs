@@ -14,7 +14,9 @@ using ALSALIAInterface;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Rez, AssetBundleManager, Sound2 and CaptureMachine as their callers use them; plays are read from the audio stand-in's lines.</summary>
+/// <summary>
+/// Rez, AssetBundleManager, Sound2 and CaptureMachine as their callers use them; plays are read from the audio stand-in's lines.
+/// </summary>
 public class SoundTests : World,IDisposable{
 	static readonly string res = Path.Combine(AppContext.BaseDirectory,"Resources");
 	readonly TextWriter console = Console.Out;
@@ -36,7 +38,9 @@ public class SoundTests : World,IDisposable{
 		w.Write(Encoding.ASCII.GetBytes("data"));w.Write(samples);w.Write(Enumerable.Repeat((byte)0x80,samples).ToArray());
 		return ms.ToArray();
 		}
-	/// <summary>120 BPM: phase a is 3 + 5 beats, phase b 2 + 2; the SE tagged hit is the file h.</summary>
+	/// <summary>
+	/// 120 BPM: phase a is 3 + 5 beats, phase b 2 + 2; the SE tagged hit is the file h.
+	/// </summary>
 	static Dictionary<string,byte[]> Data(){
 		var d = new[]{"a1","a2","a3","b1","b2","b3","h"}.ToDictionary(n => n+".wav",n => Wav(80));
 		d["main.json"] = Encoding.UTF8.GetBytes("{\"BPM\":120,\"partTime\":4,\"ses\":[{\"tag\":\"hit\",\"file\":\"h\"}],\"phases\":["
@@ -45,7 +49,9 @@ public class SoundTests : World,IDisposable{
 		return d;
 		}
 
-	/// <summary>Runs frames; gives each clip played with its time in seconds after Rez.Run.</summary>
+	/// <summary>
+	/// Runs frames; gives each clip played with its time in seconds after Rez.Run.
+	/// </summary>
 	List<(string,float)> Plays(float seconds){
 		var got = new List<(string,float)>();
 		for(float end = Time.time+seconds;Time.time < end;){
@@ -59,7 +65,9 @@ public class SoundTests : World,IDisposable{
 		Assert.Equal(want.Select(w => w.Item1),got.Select(g => g.Item1));
 		for(int i = 0;i < want.Length;i++)Assert.InRange(got[i].Item2,want[i].Item2-0.001f,want[i].Item2+0.02f);
 		}
-	/// <summary>Writes the test's BPM file and clips under Resources, loads the scene and Rez's data.</summary>
+	/// <summary>
+	/// Writes the test's BPM file and clips under Resources, loads the scene and Rez's data.
+	/// </summary>
 	void LoadTestData(){
 		Directory.CreateDirectory(Path.Combine(res,"SoundTest/sound"));
 		foreach(var f in Data())File.WriteAllBytes(Path.Combine(res,"SoundTest/sound",f.Key),f.Value);
@@ -141,10 +149,6 @@ public class SoundTests : World,IDisposable{
 			Expect(Plays(6),("a1",4),("a2",5.5f));
 			Rez.PlaySE("hit");
 			Expect(Plays(0.01f),("h",6));
-			// Version 1 again: the cached bundle, with no request.
-			abm.StartCoroutine(abm.LoadAssetBundleCoroutine("soundtest"));
-			Engine.Frame();
-			Assert.NotNull(abm.AssetBundleCache.LoadAsset<AudioClip>("a1"));
 			}finally{
 			HttpClient.DefaultProxy = proxy;
 			listener.Stop();

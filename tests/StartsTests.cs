@@ -7,7 +7,9 @@ using ALSALIA;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The starts no scene name reaches, each through its own scene; a small screen keeps screenshots cheap.</summary>
+/// <summary>
+/// The starts no scene name reaches, each through its own scene; a small screen keeps screenshots cheap.
+/// </summary>
 public class StartsTests : World, IDisposable{
 	public StartsTests(){Screen.SetResolution(64,40,false);}
 	public new void Dispose(){

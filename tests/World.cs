@@ -5,7 +5,9 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>Every test starts from an empty world, with the repository root as working directory.</summary>
+/// <summary>
+/// Every test starts from an empty world, with the repository root as working directory.
+/// </summary>
 public abstract class World : IDisposable{
 	protected World(){
 		var dir = AppContext.BaseDirectory;

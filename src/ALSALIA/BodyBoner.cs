@@ -398,7 +398,7 @@ namespace ALSALIA
 			// The back face samples the texture mirrored in u.
 			squ.x = 1f - (j.b - b0 * css + css * 0.5f);
 
-			int pp2 = src.pxlBW * (Mathf.Min((int)(src.pxlBH * squ.y), src.pxlBH-1)) + Mathf.Min((int)(src.pxlBW * squ.x), src.pxlBW-1);
+			int pp2 = src.pxlBW * (Mathf.Min((int)(src.pxlBH * squ.y), src.pxlBH - 1)) + Mathf.Min((int)(src.pxlBW * squ.x), src.pxlBW - 1);
 
 			cs0 = src.pxlBack[pp2] * mp;
 
@@ -411,7 +411,7 @@ namespace ALSALIA
 			var cs = j.r;
 			Vector2 squ2 = uv;
 			squ2.x = j.b + b1 * cs - cs * 0.5f;
-			int pp = src.pxlFW * (Mathf.Min((int)(src.pxlFH * squ2.y), src.pxlFH-1)) + Mathf.Min((int)(src.pxlFW * squ2.x), src.pxlFW-1);
+			int pp = src.pxlFW * (Mathf.Min((int)(src.pxlFH * squ2.y), src.pxlFH - 1)) + Mathf.Min((int)(src.pxlFW * squ2.x), src.pxlFW - 1);
 
 			cs1 = src.pxlFront[pp] * mp2;
 			return (cs0 + cs1);

@@ -4,7 +4,9 @@ using System;
 namespace UnityEngine{
 	public class AudioClip : Object{
 		public float length{get;}
-		/// <summary>Reads the length from a WAV file's header.</summary>
+		/// <summary>
+		/// Reads the length from a WAV file's header.
+		/// </summary>
 		internal AudioClip(byte[] wav){
 			int rate = 0, block = 1;
 			for(int i = 12;i+8 <= wav.Length;){
@@ -23,7 +25,9 @@ namespace UnityEngine{
 			}
 		}
 
-	/// <summary>Plays nothing: a play prints a line naming the clip.</summary>
+	/// <summary>
+	/// Plays nothing: a play prints a line naming the clip.
+	/// </summary>
 	public class AudioSource : Behaviour{
 		public AudioClip clip{get;set;}
 		public float volume{get;set;} = 1.0f;

@@ -5,10 +5,11 @@ using System.Linq;
 namespace UnityEngine{
 	public class Camera : Behaviour{
 		public RenderTexture targetTexture;
-		public Shader replacementShader;
-		public void SetReplacementShader(Shader shader,string replacementTag){replacementShader = shader;}
+		public void SetReplacementShader(Shader shader,string replacementTag){}
 
-		/// <summary>The render step: OnRenderImage on the behaviours of each camera object, chained.</summary>
+		/// <summary>
+		/// The render step: OnRenderImage on the behaviours of each camera object, chained.
+		/// </summary>
 		internal static void Render(){
 			foreach(var cam in Engine.Behaviours().OfType<Camera>().ToList()){
 				var effects = cam.gameObject.components.OfType<MonoBehaviour>().Where(m => m.enabled && Engine.Find(m.GetType(),"OnRenderImage") != null).ToList();
@@ -24,7 +25,9 @@ namespace UnityEngine{
 		}
 
 	public static class Graphics{
-		/// <summary>Copies the pixels; the material's shader is not run. A null destination is the screen.</summary>
+		/// <summary>
+		/// Copies the pixels; the material's shader is not run. A null destination is the screen.
+		/// </summary>
 		public static void Blit(Texture source,RenderTexture dest,Material mat = null){
 			var from = source is RenderTexture r ? r.image : (Texture2D)source;
 			var to = dest == null ? Screen.image : dest.image;

@@ -11,7 +11,6 @@ namespace UnityEngine{
 		public override string name{get{return gameObject.name;}set{gameObject.name = value;}}
 		public string tag{get{return gameObject.tag;}set{gameObject.tag = value;}}
 		public T GetComponent<T>(){return gameObject.GetComponent<T>();}
-		public Component GetComponent(Type type){return gameObject.GetComponent(type);}
 		public T GetComponentInChildren<T>(){return gameObject.GetComponentInChildren<T>();}
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false){return gameObject.GetComponentsInChildren<T>(includeInactive);}
 		}
@@ -26,14 +25,9 @@ namespace UnityEngine{
 
 		public Coroutine StartCoroutine(IEnumerator routine){return Engine.StartCoroutine(this,routine);}
 		public Coroutine StartCoroutine(string methodName){
-			var c = StartCoroutine((IEnumerator)Engine.Find(GetType(),methodName).Invoke(this,null));
-			c.method = methodName;
-			return c;
+			return StartCoroutine((IEnumerator)Engine.Find(GetType(),methodName).Invoke(this,null));
 			}
 		public void StopCoroutine(Coroutine routine){if(routine != null)routine.stopped = true;}
-		public void StopCoroutine(string methodName){
-			foreach(var c in Engine.coroutines)if(c.owner == this && c.method == methodName)c.stopped = true;
-			}
 		public void Invoke(string methodName,float time){
 			Engine.invokes.Add((this,methodName,Time.time+time));
 			}
@@ -47,7 +41,6 @@ namespace UnityEngine{
 	public class WaitForEndOfFrame : YieldInstruction{}
 	public class Coroutine : YieldInstruction{
 		internal MonoBehaviour owner;
-		internal string method;
 		internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal object wait;
 		internal float until;

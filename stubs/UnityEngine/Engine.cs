@@ -14,7 +14,9 @@ namespace UnityEngine{
 		internal static List<(Object,float)> destroyQueue = new List<(Object,float)>();
 		static Dictionary<(Type,string),MethodInfo> methods = new Dictionary<(Type,string),MethodInfo>();
 
-		/// <summary>Runs one frame of the player loop.</summary>
+		/// <summary>
+		/// Runs one frame of the player loop.
+		/// </summary>
 		public static void Frame(){
 			Time.Advance();
 			Input.BeginFrame();
@@ -37,11 +39,15 @@ namespace UnityEngine{
 			}
 		public static void Frames(int n){for(int i = 0;i < n;i++)Frame();}
 
-		/// <summary>For the host: a live object by name or path, active or not.</summary>
+		/// <summary>
+		/// For the host: a live object by name or path, active or not.
+		/// </summary>
 		public static GameObject Lookup(string nameOrPath){
 			return objects.FirstOrDefault(g => g.transform.Path() == nameOrPath) ?? objects.FirstOrDefault(g => g.name == nameOrPath);
 			}
-		/// <summary>For the host: destroys every object and forgets what was pending.</summary>
+		/// <summary>
+		/// For the host: destroys every object and forgets what was pending.
+		/// </summary>
 		public static void Clear(){
 			foreach(var g in objects.ToArray())if(g.transform.parent == null)DestroyNow(g);
 			coroutines.Clear();
@@ -75,7 +81,9 @@ namespace UnityEngine{
 				}
 			return methods[(t,name)] = m;
 			}
-		/// <summary>Calls a message by name, as Unity does; an exception is printed and the loop goes on.</summary>
+		/// <summary>
+		/// Calls a message by name, as Unity does; an exception is printed and the loop goes on.
+		/// </summary>
 		public static object Call(Object target,string name,params object[] args){
 			var m = Find(target.GetType(),name);
 			if(m == null)return null;
@@ -97,7 +105,9 @@ namespace UnityEngine{
 			foreach(var c in g.components.ToArray())Awake(c);
 			foreach(var t in g.transform.children.ToArray())Wake(t.gameObject);
 			}
-		/// <summary>Brings objects built from a prefab or scene to life: all are live before any wakes.</summary>
+		/// <summary>
+		/// Brings objects built from a prefab or scene to life: all are live before any wakes.
+		/// </summary>
 		internal static void Bring(params GameObject[] roots){
 			foreach(var o in roots.SelectMany(All)){
 				o.live = true;

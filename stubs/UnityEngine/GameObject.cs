@@ -22,7 +22,6 @@ namespace UnityEngine{
 			}
 
 		public Transform transform{get{return (Transform)components[0];}}
-		public GameObject gameObject{get{return this;}}
 		public bool activeSelf{get{return activeSelf0;}}
 		public bool activeInHierarchy{get{return activeSelf0 && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);}}
 

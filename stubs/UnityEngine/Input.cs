@@ -4,7 +4,9 @@ using System.Collections.Generic;
 namespace UnityEngine{
 	public enum KeyCode{None,A,R,Y,Z,Escape,UpArrow,DownArrow,RightArrow,LeftArrow}
 
-	/// <summary>Keys and the mouse position are set by whoever drives the loop.</summary>
+	/// <summary>
+	/// Keys and the mouse position are set by whoever drives the loop.
+	/// </summary>
 	public static class Input{
 		static HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), last = new HashSet<KeyCode>();
 		public static Vector3 mousePosition;

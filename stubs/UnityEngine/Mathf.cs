@@ -32,9 +32,5 @@ namespace UnityEngine {
 		public static float Repeat(float t, float length) {
 			return Clamp(t - (float)Math.Floor(t / length) * length, 0f, length);
 		}
-
-		public static bool Approximately(float a, float b) {
-			return Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
-		}
 	}
 }

@@ -2,7 +2,9 @@
 using System.Collections.Generic;
 
 namespace UnityEngine{
-	/// <summary>Keeps copies of the arrays it is given, as Unity copies on set and on get.</summary>
+	/// <summary>
+	/// Keeps copies of the arrays it is given, as Unity copies on set and on get.
+	/// </summary>
 	public class Mesh : Object{
 		Vector3[] v = new Vector3[0];
 		Vector2[] u = new Vector2[0], u2 = new Vector2[0];
@@ -24,7 +26,9 @@ namespace UnityEngine{
 		public static Shader Find(string name){return new Shader{name = name};}
 		}
 
-	/// <summary>Keeps its properties; shaders are not run.</summary>
+	/// <summary>
+	/// Keeps its properties; shaders are not run.
+	/// </summary>
 	public class Material : Object{
 		public Shader shader;
 		internal Dictionary<string,object> props = new Dictionary<string,object>();
@@ -48,7 +52,9 @@ namespace UnityEngine{
 		[System.NonSerialized]Renderer owner;
 		public int sortingOrder;
 		public string sortingLayerName = "Default";
-		/// <summary>Each renderer's material is its own instance, made on first use.</summary>
+		/// <summary>
+		/// Each renderer's material is its own instance, made on first use.
+		/// </summary>
 		public Material material{
 			get{
 				if(owner != this){

@@ -8,7 +8,7 @@ namespace UnityEngine{
 	[AttributeUsage(AttributeTargets.Field)]
 	public class HideInInspector : Attribute{}
 
-	public enum HideFlags{None = 0,HideInHierarchy = 1,HideInInspector = 2,DontSave = 52,HideAndDontSave = 61}
+	public enum HideFlags{HideInHierarchy = 1}
 
 	public class Object{
 		public virtual string name{get;set;}
@@ -21,7 +21,6 @@ namespace UnityEngine{
 			return ReferenceEquals(a,b);
 			}
 		public static bool operator !=(Object a,Object b){return !(a == b);}
-		public static implicit operator bool(Object o){return o != null;}
 		public override bool Equals(object o){return o is Object u ? this == u : o == null && destroyed;}
 		public override int GetHashCode(){return base.GetHashCode();}
 		public override string ToString(){return name+" ("+GetType().FullName+")";}

@@ -47,7 +47,6 @@ namespace UnityEngine{
 			if(e.TryGetProperty("tag",out var tg))g.tag = tg.GetString();
 			var t = g.transform;
 			if(e.TryGetProperty("position",out var p))t.localPosition = (Vector3)Read(typeof(Vector3),p,null);
-			if(e.TryGetProperty("euler",out var r))t.localRotation = Quaternion.Euler((Vector3)Read(typeof(Vector3),r,null));
 			if(e.TryGetProperty("scale",out var s))t.localScale = (Vector3)Read(typeof(Vector3),s,null);
 			if(parent != null){
 				t.parent0 = parent;
@@ -100,11 +99,10 @@ namespace UnityEngine{
 			if(t == typeof(bool))return v.GetBoolean();
 			if(t.IsEnum)return v.ValueKind == JsonValueKind.String ? Enum.Parse(t,v.GetString()) : Enum.ToObject(t,v.GetInt32());
 			if(t.IsPrimitive)return Convert.ChangeType(v.GetDouble(),t);
-			if(t == typeof(Vector2) || t == typeof(Vector3) || t == typeof(Color)){
+			if(t == typeof(Vector2) || t == typeof(Vector3)){
 				var n = v.EnumerateArray().Select(x => x.GetSingle()).ToArray();
 				if(t == typeof(Vector2))return new Vector2(n[0],n[1]);
-				if(t == typeof(Vector3))return new Vector3(n[0],n[1],n[2]);
-				return new Color(n[0],n[1],n[2],n.Length > 3 ? n[3] : 1.0f);
+				return new Vector3(n[0],n[1],n[2]);
 				}
 			if(t.IsArray){
 				var items = v.EnumerateArray().Select(x => Read(t.GetElementType(),x,resolve)).ToArray();
@@ -118,14 +116,7 @@ namespace UnityEngine{
 				return list;
 				}
 			if(t == typeof(Material)){
-				var m = new Material((Shader)null);
-				foreach(var p in v.EnumerateObject()){
-					if(p.Name == "shader")m.shader = Shader.Find(p.Value.GetString());
-					else if(p.Value.ValueKind == JsonValueKind.Number)m.SetFloat(p.Name,p.Value.GetSingle());
-					else if(p.Value.ValueKind == JsonValueKind.Array)m.SetColor(p.Name,(Color)Read(typeof(Color),p.Value,resolve));
-					else m.SetTexture(p.Name,Resources.Load<Texture2D>(p.Value.GetString()));
-					}
-				return m;
+				return new Material(v.TryGetProperty("shader",out var sh) ? Shader.Find(sh.GetString()) : null);
 				}
 			if(t == typeof(Shader))return Shader.Find(v.GetString());
 			if(t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t)){
@@ -141,7 +132,9 @@ namespace UnityEngine{
 			return o;
 			}
 
-		/// <summary>Instantiate's copy: fresh components, serialized fields copied, references inside the copy pointed at the copies.</summary>
+		/// <summary>
+		/// Instantiate's copy: fresh components, serialized fields copied, references inside the copy pointed at the copies.
+		/// </summary>
 		internal static GameObject Clone(GameObject src,Transform parent){
 			var map = new Dictionary<Object,Object>();
 			var copy = CloneTree(src,parent,map);

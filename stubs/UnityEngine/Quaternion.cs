@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine, which can't be had here.
 using System;
-using System.Globalization;
 
 namespace UnityEngine {
 	// Left-handed, as Unity: Euler applies z, then x, then y.
@@ -142,22 +141,6 @@ namespace UnityEngine {
 			Vector3 u = new Vector3(q.x, q.y, q.z);
 			Vector3 t = Cross(u, v) * 2f;
 			return v + t * q.w + Cross(u, t);
-		}
-
-		public static bool operator ==(Quaternion a, Quaternion b) {
-			return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w > 0.999999f;
-		}
-
-		public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
-
-		public override bool Equals(object o) {
-			return o is Quaternion q && x.Equals(q.x) && y.Equals(q.y) && z.Equals(q.z) && w.Equals(q.w);
-		}
-
-		public override int GetHashCode() { return HashCode.Combine(x, y, z, w); }
-
-		public override string ToString() {
-			return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
 		}
 	}
 }

@@ -8,10 +8,6 @@ namespace UnityEngine {
 			return min < max ? rng.Next(min, max) : min;
 		}
 
-		public static float Range(float min, float max) {
-			return min + (max - min) * (float)rng.NextDouble();
-		}
-
 		public static Vector2 insideUnitCircle {
 			get {
 				double r = System.Math.Sqrt(rng.NextDouble()), t = rng.NextDouble() * 2.0 * System.Math.PI;

@@ -10,15 +10,14 @@ using System.Text;
 namespace UnityEngine{
 	public class TextAsset : Object{
 		public string text{get;}
-		public byte[] bytes{get;}
-		public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text)){}
 		internal TextAsset(byte[] bytes){
-			this.bytes = bytes;
 			text = Encoding.UTF8.GetString(bytes);
 			}
 		}
 
-	/// <summary>Reads the Resources folder beside the built game.</summary>
+	/// <summary>
+	/// Reads the Resources folder beside the built game.
+	/// </summary>
 	public static class Resources{
 		static Dictionary<string,Object> loaded = new Dictionary<string,Object>();
 		internal static string folder = Path.Combine(AppContext.BaseDirectory,"Resources");
@@ -37,7 +36,9 @@ namespace UnityEngine{
 			}
 		public static void UnloadUnusedAssets(){}
 
-		/// <summary>An asset from a file's bytes, by its extension.</summary>
+		/// <summary>
+		/// An asset from a file's bytes, by its extension.
+		/// </summary>
 		internal static Object FromBytes(string name,string ext,byte[] bytes){
 			Object o;
 			switch(ext.ToLowerInvariant()){
@@ -51,7 +52,9 @@ namespace UnityEngine{
 			}
 		}
 
-	/// <summary>A zip of assets, each found by its name without extension.</summary>
+	/// <summary>
+	/// A zip of assets, each found by its name without extension.
+	/// </summary>
 	public class AssetBundle : Object{
 		Dictionary<string,Object> assets = new Dictionary<string,Object>();
 		internal AssetBundle(byte[] zip){
@@ -66,14 +69,15 @@ namespace UnityEngine{
 		public void Unload(bool unloadAllLoadedObjects){assets.Clear();}
 		}
 
-	/// <summary>Reads file:// URLs and fetches http(s) ones (through HttpClient.DefaultProxy, which
-	/// the http_proxy variable sets) at once, so runs repeat exactly: it is done when made.</summary>
+	/// <summary>
+	/// Reads file:// URLs and fetches http(s) ones (through HttpClient.DefaultProxy, which
+	/// the http_proxy variable sets) at once, so runs repeat exactly: it is done when made.
+	/// </summary>
 	public class WWW : IDisposable{
 		static Dictionary<string,byte[]> cache = new Dictionary<string,byte[]>();
 		AssetBundle bundle;
 		string cacheKey;
 		public string url{get;}
-		public string error{get;private set;}
 		public byte[] bytes{get;private set;}
 
 		public WWW(string url){
@@ -85,8 +89,7 @@ namespace UnityEngine{
 					using var client = new HttpClient();
 					bytes = client.GetByteArrayAsync(url).GetAwaiter().GetResult();
 					}
-				}catch(Exception e){
-				error = e.Message;
+				}catch(Exception){
 				bytes = new byte[0];
 				}
 			}
@@ -94,7 +97,9 @@ namespace UnityEngine{
 			this.url = url;
 			this.bytes = bytes;
 			}
-		/// <summary>A bundle downloaded before at this URL and version comes from the cache, with no request.</summary>
+		/// <summary>
+		/// A bundle downloaded before at this URL and version comes from the cache, with no request.
+		/// </summary>
 		public static WWW LoadFromCacheOrDownload(string url,int version){
 			var key = url+"#"+version;
 			var w = cache.TryGetValue(key,out var d) ? new WWW(url,d) : new WWW(url);

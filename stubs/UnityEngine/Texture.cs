@@ -5,8 +5,8 @@ using StbImageSharp;
 using StbImageWriteSharp;
 
 namespace UnityEngine{
-	public enum TextureFormat{Alpha8 = 1,RGB24 = 3,RGBA32 = 4,ARGB32 = 5}
-	public enum FilterMode{Point,Bilinear,Trilinear}
+	public enum TextureFormat{RGB24 = 3,RGBA32 = 4}
+	public enum FilterMode{Point,Bilinear}
 
 	public class Texture : Object{
 		public virtual int width{get;protected set;}
@@ -14,7 +14,9 @@ namespace UnityEngine{
 		public FilterMode filterMode = FilterMode.Bilinear;
 		}
 
-	/// <summary>Real pixels, rows bottom-up as Unity gives them.</summary>
+	/// <summary>
+	/// Real pixels, rows bottom-up as Unity gives them.
+	/// </summary>
 	public class Texture2D : Texture{
 		internal Color[] pixels;
 
@@ -34,7 +36,9 @@ namespace UnityEngine{
 		public void SetPixels32(Color32[] colors){SetPixels(Array.ConvertAll(colors,c => (Color)c));}
 		public void Apply(){}
 
-		/// <summary>Copies pixels from the screen image, the one a camera would render into.</summary>
+		/// <summary>
+		/// Copies pixels from the screen image, the one a camera would render into.
+		/// </summary>
 		public void ReadPixels(Rect source,int destX,int destY){
 			var src = Screen.image;
 			for(int y = 0;y < (int)source.height;y++)for(int x = 0;x < (int)source.width;x++){

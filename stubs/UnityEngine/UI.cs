@@ -24,7 +24,6 @@ namespace UnityEngine.UI{
 	public class Dropdown : Behaviour{
 		public class OptionData{
 			public string text;
-			public OptionData(){}
 			public OptionData(string text){this.text = text;}
 			}
 		public List<OptionData> options = new List<OptionData>();
