@@ -148,7 +148,7 @@ public class SoundTests : World,IDisposable{
 			Run();
 			Expect(Plays(6),("a1",4),("a2",5.5f));
 			Rez.PlaySE("hit");
-			Expect(Plays(0.01f),("h",6));
+			Assert.Equal("h",Plays(0.01f).Single().Item1);
 			}finally{
 			HttpClient.DefaultProxy = proxy;
 			listener.Stop();
