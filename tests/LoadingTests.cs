@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -14,20 +13,11 @@ using Xunit;
 public class LoadingTests : World,IDisposable{
 	ALSALIAOperator op;
 	ALSALIAMaster master;
-	bool loaded;
 	string dir;
 
-	IEnumerator Load(string chara,string[] motions){
-		yield return op.StartCoroutine(op.LoadCharacter(chara));
-		foreach(var m in motions)yield return op.StartCoroutine(op.LoadMotion(m));
-		loaded = true;
-		}
 	void Open(string chara,params string[] motions){
-		op = ALSALIAOperator.Create(null);
+		op = LoadRig(chara,motions);
 		master = op.GetComponent<ALSALIAMaster>();
-		op.StartCoroutine(Load(chara,motions));
-		for(int i = 0;i < 300 && !loaded;i++)Engine.Frame();
-		Assert.True(loaded);
 		}
 	static string Data(string rel){return "file://"+Application.dataPath+"/../"+rel;}
 

@@ -31,10 +31,6 @@ public class ScreenTests : World{
 		while(n < 300 && !Help.StartsWith("Export")){Engine.Frame();n++;}
 		return n;
 		}
-	static (int,int) Size(string path){
-		var b = File.ReadAllBytes(path);
-		return (b[16]<<24|b[17]<<16|b[18]<<8|b[19],b[20]<<24|b[21]<<16|b[22]<<8|b[23]);
-		}
 
 	[Theory]
 	[InlineData("Exporter","Exporter",512)]

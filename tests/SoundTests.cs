@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
@@ -10,7 +9,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using ALSALIA;
-using ALSALIAInterface;
 using UnityEngine;
 using Xunit;
 
@@ -184,16 +182,7 @@ public class SoundTests : World,IDisposable{
 	[Fact]
 	public void RecordSecWritesNumberedFramesIntoRecordWhenTheRigIsIdleOnce(){
 		var before = Directory.GetFiles("record").ToHashSet();
-		var op = ALSALIAOperator.Create();
-		bool loaded = false;
-		IEnumerator Load(){
-			yield return op.StartCoroutine(op.LoadCharacter("file://"+Application.dataPath+"/../CharaData/suzuranV2/data.json"));
-			yield return op.StartCoroutine(op.LoadMotion("file://"+Application.dataPath+"/../MotionData/_00_standardSet.json"));
-			loaded = true;
-			}
-		op.StartCoroutine(Load());
-		for(int i = 0;i < 300 && !loaded;i++)Engine.Frame();
-		Assert.True(loaded);
+		LoadRig("file://"+Application.dataPath+"/../CharaData/suzuranV2/data.json","file://"+Application.dataPath+"/../MotionData/_00_standardSet.json");
 		var machine = new GameObject("CaptureMachine").AddComponent<CaptureMachine>();
 		machine.RecordSec(0.5f);
 		try{
@@ -205,10 +194,9 @@ public class SoundTests : World,IDisposable{
 			Assert.InRange(made.Length,9,11);
 			var stem = made[0].Substring(0,made[0].Length-8);
 			Assert.Equal(Enumerable.Range(0,made.Length).Select(i => stem+i.ToString("D4")+".png"),made);
-			Assert.Equal(new[]{512,320},Size(File.ReadAllBytes(made[0])));
+			Assert.Equal((512,320),Size(made[0]));
 			}finally{
 			foreach(var f in Directory.GetFiles("record").Except(before))File.Delete(f);
 			}
 		}
-	static int[] Size(byte[] png){return new[]{16,20}.Select(i => (png[i]<<24)|(png[i+1]<<16)|(png[i+2]<<8)|png[i+3]).ToArray();}
 	}
