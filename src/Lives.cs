@@ -42,13 +42,14 @@ public class Lives : MonoBehaviour {
     public bool CheckLog( Attacker kore, float interval ) {
         //古いエントリは削除する
         while( hitLog.Count > 0 && hitLog.First.Value.t < Time.realtimeSinceStartup ) {
-            // Entries are added in time order, so expired ones are always at the front.
+            // Intervals differ, so an expired entry can still sit behind the front one; the
+            // check below skips those.
             hitLog.RemoveFirst();
         }
 
         //被ダメリストに登録があり場合はfalseを返す
         foreach( ATT v in hitLog ) {
-            if( kore == v.kore ) {
+            if( kore == v.kore && v.t >= Time.realtimeSinceStartup ) {
                 return false;
             }
         }

@@ -178,6 +178,7 @@ public class Sound2 : MonoBehaviour
     {
 
         LoadSE(seName);
+        if (!seList.ContainsKey(seName)) { return; }
         //音源ゲームオブジェクト生成
 
         //3Dサウンドかどうかは引数ではいただけない事象

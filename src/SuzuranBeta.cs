@@ -229,10 +229,12 @@ public class SuzuranBeta : Lives {
                     if (Input.GetKeyDown(KeyCode.LeftArrow)) {
                         if (beforeLeft > Time.realtimeSinceStartup - 0.3f) {
                             mode = MODE.FLYDASH;
+                            dir = true;
                         }
                     } else if (Input.GetKeyDown(KeyCode.RightArrow)) {
                         if (beforeRight > Time.realtimeSinceStartup - 0.3f) {
                             mode = MODE.FLYDASH;
+                            dir = false;
                         }
                     }
                     break;
@@ -263,9 +265,9 @@ public class SuzuranBeta : Lives {
                 case MODE.A_FLY:
                 case MODE.A_FLYDASH:
                     v.y -= Time.deltaTime * 4 * 3;
-                    if (v.y > 0.5f) {
+                    if (defaultmotion && v.y > 0.5f) {
                         mOperator.Motion = "JumpUp";
-                    } else {
+                    } else if (defaultmotion) {
                         mOperator.Motion = "JumpDown";
                     }
                     break;
@@ -284,9 +286,9 @@ public class SuzuranBeta : Lives {
                         mode = MODE.FLY;
                         dir = false;
                     }
-                    if (v.y > 0.5f) {
+                    if (defaultmotion && v.y > 0.5f) {
                         mOperator.Motion = "JumpUp";
-                    } else {
+                    } else if (defaultmotion) {
                         mOperator.Motion = "JumpDown";
                     }
                     break;

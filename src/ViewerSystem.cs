@@ -244,6 +244,7 @@ public class ViewerSystem : MonoBehaviour
             WWW www = new WWW("file://" + Application.dataPath + "/../" + mm);
             yield return www;
             string data = www.text;
+            www.Dispose();
 
             // A file that fails to parse adds nothing, so op and motionLib stay the same length
             // and dropdown indices keep matching motionLib.
@@ -441,6 +442,9 @@ public class ViewerSystem : MonoBehaviour
     /// </summary>
     IEnumerator RecordRen(int koma)
     {
+        // Saves one frame every inter frames; a value below 1 becomes 1. For example, inter=3
+        // saves frames 0, 3, 6 and so on. Read first, so bad text sets nothing.
+        int inter = Mathf.Max(1, int.Parse(interval.text));
         helpMessage.text = "エクスポートしています……";
         helpMessage.gameObject.SetActive(true);
 
@@ -462,42 +466,46 @@ public class ViewerSystem : MonoBehaviour
 
         yield return new WaitForSeconds(0.2f);
         doll.DirectMotion = motionLib[toNum];
-        // Saves one frame every inter frames; a value below 1 becomes 1. For example, inter=3
-        // saves frames 0, 3, 6 and so on.
-        int inter = Mathf.Max(1, int.Parse(interval.text));
         int cccc = 0;
         // Blink is reset with the index of each image, for images 0, 1, 2 and so on, before that
         // image is captured.
         doll.BlinkReset(0);
-        for (int i = 0; i < koma; )
+        try
         {
-            while (ALSALIAMaster.idleCount != 0)
+            for (int i = 0; i < koma; )
             {
+                while (ALSALIAMaster.idleCount != 0)
+                {
+                    yield return null;
+                }
+                yield return new WaitForEndOfFrame();
+
+                if (cccc == 0)
+                {
+                    tex.ReadPixels(new Rect(256, 256, width, height), 0, 0);
+                    tex.Apply();
+            
+                    byte[] bytes = tex.EncodeToPNG();
+                    // Zero-padded to four digits, for example name_0007.png, so files sort in order up
+                    // to image 9999.
+                    string mPath = "Export/" + fileNameMas.text + "_" + i.ToString("D4");
+                    File.WriteAllBytes(mPath + ".png", bytes);
+                    i++;
+                    doll.BlinkReset(i);
+                    cccc = inter;
+                }
+                cccc--;
                 yield return null;
             }
-            yield return new WaitForEndOfFrame();
-
-            if (cccc == 0)
-            {
-                tex.ReadPixels(new Rect(256, 256, width, height), 0, 0);
-                tex.Apply();
-            
-                byte[] bytes = tex.EncodeToPNG();
-                // Zero-padded to four digits, for example name_0007.png, so files sort in order up
-                // to image 9999.
-                string mPath = "Export/" + fileNameMas.text + "_" + i.ToString("D4");
-                File.WriteAllBytes(mPath + ".png", bytes);
-                i++;
-                doll.BlinkReset(i);
-                cccc = inter;
-            }
-            cccc--;
-            yield return null;
         }
-        Destroy(tex);
+        finally
+        {
+            // Also run when a write throws, so the frame rate and face lock never stay on.
+            Destroy(tex);
 
-        ALSALIAStatics.fixFace = false;
-        Time.captureFramerate = 0;
+            ALSALIAStatics.fixFace = false;
+            Time.captureFramerate = 0;
+        }
 
         helpMessage.text = "Exportフォルダに連番pngファイルを出力しました。";
         helpMessage.gameObject.SetActive(true);
@@ -507,6 +515,7 @@ public class ViewerSystem : MonoBehaviour
     /// </summary>
     IEnumerator RecordAlign(int koma)
     {
+        int inter = Mathf.Max(1, int.Parse(interval.text));
         helpMessage.text = "エクスポートしています……";
         helpMessage.gameObject.SetActive(true);
 
@@ -535,7 +544,6 @@ public class ViewerSystem : MonoBehaviour
 
         yield return new WaitForSeconds(0.2f);
         doll.DirectMotion = motionLib[toNum];
-        int inter = Mathf.Max(1, int.Parse(interval.text));
         int cccc = 0;
         for (int i = 0; i < koma; )
         {
@@ -576,7 +584,6 @@ public class ViewerSystem : MonoBehaviour
         maxTex.Apply();
 
         byte[] bytes = maxTex.EncodeToPNG();
-        File.WriteAllBytes(mPath + ".png", bytes);
 
         for (int ch = 0; ch < koma; ch++)
         {
@@ -586,6 +593,9 @@ public class ViewerSystem : MonoBehaviour
 
         ALSALIAStatics.fixFace = false;
         Time.captureFramerate = 0;
+
+        // Written after the restore above, so a failed write leaves nothing on.
+        File.WriteAllBytes(mPath + ".png", bytes);
 
         helpMessage.text = "Exportフォルダに" + mPath + ".pngを出力しました。";
         helpMessage.gameObject.SetActive(true);

@@ -161,7 +161,7 @@ public class sc528 : MonoBehaviour
                 // The right leg scans from the middle rightwards and the left leg from the middle
                 // leftwards, so the other leg is not counted.
                 for (var j = (int)(pattern == CylPattern.RightLeg ? W / 2 : 0);
-                    j < W;
+                    j < (pattern == CylPattern.LeftLeg ? W / 2 + 1 : W);
                     j++)
                 {
                     if (srcC[i * W + j].a > 0.5f)
@@ -172,7 +172,7 @@ public class sc528 : MonoBehaviour
                 }
 
                 for (var j = (int)(pattern == CylPattern.LeftLeg ? W / 2 : W - 1);
-                    j >= 0;
+                    j >= (pattern == CylPattern.RightLeg ? W / 2 : 0);
                     j--)
                 {
 

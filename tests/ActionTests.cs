@@ -94,9 +94,13 @@ public class ActionTests : World{
 		Host.Run("key UpArrow 20");
 		Assert.Equal("FLY",Mode(p));
 		Assert.Equal("fly",Motion(p));
-		DoubleTap("RightArrow",20);
+		// facing right, a double tap on the left arrow turns the dash that way
+		var x = p.transform.position.x;
+		DoubleTap("LeftArrow",20);
 		Assert.Equal("FLYDASH",Mode(p));
 		Assert.Equal("Dash",Motion(p));
+		Assert.True(((Lives)p).Dir);
+		Assert.True(p.transform.position.x < x-0.3f);
 		Host.Run("frames 300");
 		Assert.Equal(0.0f,p.transform.position.y,3);
 		Assert.Equal("A_DASH",Mode(p));

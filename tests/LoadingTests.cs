@@ -28,21 +28,26 @@ public class LoadingTests : World,IDisposable{
 		}
 	const string Pose = "{{\"speed\":100,\"waitMS\":{0},\"masRotZ\":{1},\"offSetX\":{2},\"leftHand1Z\":{3},\"rightHand1Z\":{4},\"leftLeg1X\":{5}}}";
 	/// <summary>
-	/// A character with a hair morph map (green fulcrum over a blue blend), a body width map with an opaque silhouette up to its top row, and its morph map; and a motion file.
+	/// A character with a hair morph map (green fulcrum over a blue blend) drawn scale times larger, a body width map with an opaque silhouette up to its top row, and its morph map, and any further clothes; and a motion file.
+	/// arm.png is 8 by 4, opaque but for column 0 above row 0; legs.png is 8 by 2, its row 0 opaque on the right only and row 1 on the left only.
 	/// </summary>
-	void MakeTest(){
+	void MakeTest(int scale = 1,string clothes = ""){
 		dir = Path.Combine(Path.GetTempPath(),"alsalia-"+Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
 		Png(Path.Combine(dir,"face.png"),2,2,(x,y) => new Color(1,1,1));
-		Png(Path.Combine(dir,"hair.png"),32,32,(x,y) => y >= 26 && x >= 8 && x < 24 ? new Color(0,1,0) : y >= 4 && x >= 4 && x < 28 ? new Color(0,0,0.8f) : new Color(0,0,0));
+		Color Hair(int x,int y){return y >= 26 && x >= 8 && x < 24 ? new Color(0,1,0) : y >= 4 && x >= 4 && x < 28 ? new Color(0,0,0.8f) : new Color(0,0,0);}
+		Png(Path.Combine(dir,"hair.png"),32*scale,32*scale,(x,y) => Hair(x/scale,y/scale));
+		Png(Path.Combine(dir,"arm.png"),8,4,(x,y) => new Color(1,1,1,x > 0 || y == 0 ? 1 : 0));
+		Png(Path.Combine(dir,"legs.png"),8,2,(x,y) => new Color(1,1,1,(y == 0 ? x >= 5 && x <= 6 : x >= 1 && x <= 2) ? 1 : 0));
 		Png(Path.Combine(dir,"width.png"),32,32,(x,y) => x >= 8 && x < 24 ? new Color(1,1,1) : new Color(0,0,0,0));
 		Png(Path.Combine(dir,"morph.png"),32,32,(x,y) => y < 20 ? new Color(1,0,0) : new Color(0,0,0));
 		File.WriteAllText(Path.Combine(dir,"data.json"),"{\"name\":\"T\",\"datail\":{\"faceTexName\":\"face.png\",\"faceRots\":[0,90,180],\"faceV\":3,\"legsTexName\":\"face.png\",\"legsRots\":[0,90,180],\"handsTexName\":\"face.png\",\"handsH\":1},"
 			+"\"hairSets\":[{\"frontHairTexName\":\"face.png\",\"frontHairMorphTexName\":\"hair.png\",\"crampFront\":true,\"rot\":0}],"
-			+"\"clothes\":[{\"frontTexName\":\"width.png\",\"morphFrontTexName\":\"morph.png\",\"widthMapTexName\":\"width.png\",\"depth\":10,\"pattern\":0}]}");
+			+"\"clothes\":[{\"frontTexName\":\"width.png\",\"morphFrontTexName\":\"morph.png\",\"widthMapTexName\":\"width.png\",\"depth\":10,\"pattern\":0}"+clothes+"]}");
 		File.WriteAllText(Path.Combine(dir,"motion.json"),"{\"data\":[{\"code\":\"a\",\"isLoop\":true,\"poses\":["
 			+string.Format(Pose,200,0,0,0,0,30)+","+string.Format(Pose,500,0,0,0,0,-30)+","+string.Format(Pose,100,0,0,0,0,0)+"]},"
-			+"{\"code\":\"b\",\"isLoop\":true,\"poses\":["+string.Format(Pose,1000,20,30,40,10,0)+"]}]}");
+			+"{\"code\":\"b\",\"isLoop\":true,\"poses\":["+string.Format(Pose,1000,20,30,40,10,0)+"]},"
+			+"{\"code\":\"c\",\"isLoop\":true,\"poses\":[{\"speed\":100,\"waitMS\":1000,\"neckOffset\":-80}]}]}");
 		Open("file://"+dir+"/data.json","file://"+dir+"/motion.json");
 		}
 	public new void Dispose(){
@@ -71,6 +76,36 @@ public class LoadingTests : World,IDisposable{
 		// blue cells hang from the green fulcrum; with none they would be drawn ten units off
 		Assert.All(h1,v => Assert.True(v.magnitude < 1.5f));
 		Assert.Contains(c1.Zip(c0,(a,b) => (a-b).magnitude),d => d > 1e-4f);
+		}
+
+	[Fact]
+	public void ArmColumnsLegHalvesAMorphlessBodyAndALargeHairRegionAllBuild(){
+		const string Cloth = ",{{\"frontTexName\":\"face.png\",\"widthMapTexName\":\"{0}\",\"sideMapTexName\":\"{1}\",\"depth\":10,\"pattern\":{2}}}";
+		MakeTest(16,string.Format(Cloth,"arm.png","arm.png",1)+string.Format(Cloth,"legs.png",null,5)+string.Format(Cloth,"width.png",null,0));
+		Engine.Frames(3);
+		var cloths = op.GetComponentsInChildren<ALSALIAClothMethod>().Where(c => c.transform.parent != op.transform).ToArray();
+		var arm = cloths.First(c => c.Pattern == CylPattern.LeftArm);
+		// one entry a column, whose span is over its height, row 0 included
+		Assert.Equal(8,arm.wcs.Length);
+		Assert.Equal(-0.01f,arm.wcs[0].r,4);
+		Assert.Equal((0.74f,0.375f),((float)Math.Round(arm.wcs[1].g,4),arm.wcs[1].a));
+		// a leg whose half of a row is empty ignores the other leg there
+		Assert.Equal(-0.01f,cloths.First(c => c.Pattern == CylPattern.LeftLeg).wcs[0].r,4);
+		Assert.Equal(-0.01f,cloths.First(c => c.Pattern == CylPattern.RightLeg).wcs[1].r,4);
+		Assert.All(cloths,c => Assert.True(Finite(Verts(c.transform.Find("Outer")))));
+		Assert.True(Finite(Verts(op.GetComponentInChildren<CalcHair>())));
+		}
+
+	[Fact]
+	public void TheFaceTakesTheNearestAngleAcrossTheSeam(){
+		MakeTest();
+		op.Motion = "c";
+		op.OffsetRot = -170;
+		Engine.Frames(30);
+		// a view of -170 turned -80 by the neck looks to -110: the 90 cell, mirrored as the hair is
+		var face = op.GetComponentInChildren<FaceSystem>();
+		Assert.Equal((-1,-1),(face.ik,face.ihk));
+		Assert.Equal(0.5f,op.transform.Find(FaceQuad).GetComponent<MeshFilter>().mesh.uv.Average(u => u.y),3);
 		}
 
 	[Fact]
@@ -132,11 +167,12 @@ public class LoadingTests : World,IDisposable{
 		Assert.Equal(-x,op.Offset.x,3);
 		}
 
+	const string FaceQuad = "BaseP/TargetEarth/Earth/Hip/Center/Beat1/Spine/Neck/Beat2/Head/FaceMirror/FaceQuad";
 	/// <summary>
 	/// The face cell (0 open .. 2 closed) shown after each motion tick.
 	/// </summary>
 	int[] Blinks(int ticks){
-		var uv = op.transform.Find("BaseP/TargetEarth/Earth/Hip/Center/Beat1/Spine/Neck/Beat2/Head/FaceMirror/FaceQuad").GetComponent<MeshFilter>();
+		var uv = op.transform.Find(FaceQuad).GetComponent<MeshFilter>();
 		var ret = new int[ticks];
 		for(int i = 0;i < ticks;i++){
 			int count = ALSALIAStatics.myCount;

@@ -85,6 +85,13 @@ public class ScreenTests : World{
 		Assert.Contains("Export/st_strip.png",Help);
 		Run("set FileName st_no","set Count x","call Viewer Export","call Viewer ExportRen","frames 60");
 		Assert.Empty(Directory.GetFiles("Export","st_no*"));
+		// a bad interval starts nothing, and a failed write still turns the frame rate and face lock off
+		Run("set Count 2","set Interval x","call Viewer Export","call Viewer ExportRen","frames 60");
+		Assert.Equal((0,false),(Time.captureFramerate,ALSALIAStatics.fixFace));
+		foreach(var export in new[]{"Export","ExportRen"}){
+			Run("set Interval 1","set FileName st_no/x","call Viewer "+export,"frames 60");
+			Assert.Equal((0,false),(Time.captureFramerate,ALSALIAStatics.fixFace));
+			}
 		foreach(var f in Directory.GetFiles("Export","st_*"))File.Delete(f);
 		}
 

@@ -59,9 +59,10 @@ public class StartsTests : World, IDisposable{
 	[Fact]
 	public void CylindersFillWidthMapsEachByItsRuleAndTurn16Steps(){
 		var before = Pngs("record");
-		// The scene's blank width map, given two legs in row 1.
+		// The scene's blank width map, given two legs in row 1 and the right leg alone in row 2.
 		var width = Resources.Load<Texture2D>("Cylinder/width");
 		for(int x = 0;x < 16;x++)width.SetPixel(x,1,new Color(1,1,1,(x >= 2 && x <= 5) || (x >= 10 && x <= 13) ? 1 : 0));
+		for(int x = 0;x < 16;x++)width.SetPixel(x,2,new Color(1,1,1,x >= 10 && x <= 13 ? 1 : 0));
 		Host.Run("scene Cylinder");
 		Host.Run("frames 150");
 		var shots = Pngs("record").Except(before).ToArray();
@@ -72,6 +73,7 @@ public class StartsTests : World, IDisposable{
 		Assert.Equal(3/16f-0.01f,sc.wcs[1].r,4);
 		Assert.Equal(3.5f/16,sc.wcs[1].b,4);
 		Assert.Equal(-0.01f,sc.wcs[0].r,4);
+		Assert.Equal(-0.01f,sc.wcs[2].r,4);
 		Assert.Equal(11/16f-0.01f,ssc.wcs[1].r,4);
 		Assert.Equal(7.5f/16,ssc.wcs[1].b,4);
 		Assert.Equal(0.99f,ssc.wcs[0].r,4);

@@ -168,10 +168,6 @@ namespace ALSALIA
             int vinv = 0;
             int width = widthMapSrc.width;
             int height = widthMapSrc.height;
-            // The texture is height tall even for arms, whose loop runs over width, so arm maps
-            // must have width no more than height.
-            Texture2D widthMap = new Texture2D(1, height);
-            Texture2D sideMap = new Texture2D(1, height);
 
             float center = 0.5f;
 
@@ -198,8 +194,12 @@ namespace ALSALIA
                     isVert = true;
                     break;
             }
-            wcs = new Color[height];
-            wcs2 = new Color[height];
+            // Arms keep one entry per column, the other patterns one per row.
+            int size = isVert ? width : height;
+            Texture2D widthMap = new Texture2D(1, size);
+            Texture2D sideMap = new Texture2D(1, size);
+            wcs = new Color[size];
+            wcs2 = new Color[size];
             if (isVert)
             {
                 for (int i = 0; i < width; i++)
@@ -219,8 +219,7 @@ namespace ALSALIA
                         }
                     }
 
-                    // Reverse scans stop at k > 0, so row 0 is never found from this side.
-                    for (int k = height - 1; k > 0; k--)
+                    for (int k = height - 1; k >= 0; k--)
                     {
                         if (colors[k * width + i].a > 0.5f)
                         {
@@ -229,8 +228,7 @@ namespace ALSALIA
                         }
                     }
                     var pl = Mathf.Abs(l - r);
-                    // For arms the span is divided by height, yet the side-map values below are
-                    // divided by width.
+                    // For arms the spans run down a column, so they are divided by height.
                     wcs[i].r = ((float)pl) / height - 0.01f;
 
                     if (i % 1 == 0 && pl > 40)
@@ -249,7 +247,7 @@ namespace ALSALIA
                             }
                         }
 
-                        for (int k = height - 1; k > 0; k--)
+                        for (int k = height - 1; k >= 0; k--)
                         {
                             if (colors2[k * width + i].a > 0.5f)
                             {
@@ -258,8 +256,8 @@ namespace ALSALIA
                             }
                         }
                         var pl2 = Mathf.Abs(l2 - r2);
-                        wcs[i].g = ((float)pl2) / width - 0.01f;
-                        wcs[i].a = ((l2 + r2) / 2f) / width;
+                        wcs[i].g = ((float)pl2) / height - 0.01f;
+                        wcs[i].a = ((l2 + r2) / 2f) / height;
                     }
                     else
                     {
@@ -278,9 +276,9 @@ namespace ALSALIA
                     int l2 = width / 2;
                     int r2 = width / 2;
 
-                    // Legs scan only their own half: the right leg starts at mid-width, and the
-                    // left leg's reverse scan starts there.
-                    for (int k = (int)(pattern == CylPattern.RightLeg ? (width/2f): 0); k < width; k++)
+                    // Legs scan only their own half: the right leg from mid-width rightwards, the
+                    // left leg up to mid-width.
+                    for (int k = (int)(pattern == CylPattern.RightLeg ? (width/2f): 0); k < (pattern == CylPattern.LeftLeg ? width / 2 + 1 : width); k++)
                     {
                         if (colors[i * width + k].a > 0.5f)
                         {
@@ -289,7 +287,7 @@ namespace ALSALIA
                         }
                     }
 
-                    for (int k = (int)(pattern == CylPattern.LeftLeg ? (width / 2f) : width - 1); k >= 0; k--)
+                    for (int k = (int)(pattern == CylPattern.LeftLeg ? (width / 2f) : width - 1); k >= (pattern == CylPattern.RightLeg ? width / 2 : 0); k--)
                     {
                         if (colors[i * width + k].a > 0.5f)
                         {

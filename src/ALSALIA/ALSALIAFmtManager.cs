@@ -91,6 +91,7 @@ namespace ALSALIA
                 yield return kt;
 
                 var tex = kt.texture;
+                kt.Dispose();
                 // Add would throw on a duplicate key, which the ContainsKey check and the strictly
                 // sequential loads prevent.
                 texLib.Add(filePath, tex);
@@ -110,6 +111,7 @@ namespace ALSALIA
             yield return kaki;
 
             string jsonSrc = kaki.text;
+            kaki.Dispose();
 
             ALSALIAChara chara = JsonMapper.ToObject<ALSALIAChara>(jsonSrc);
             

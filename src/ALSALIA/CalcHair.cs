@@ -169,15 +169,21 @@ namespace ALSALIA
 
     private void FulLoops(int i,int j,int n){
       // A 4-connected flood fill that writes region number n, stopping at edges, cells already
-      // filled and near-black pixels.
-      if (i < 0 || j < 0 || j >= mem_h || i >= mem_w) return; // 範囲外
-      if (fulcrums[j*mem_w + i] != 0) return; // 記録されているなら終了
-      if (mpxls[j*mem_w + i].r < 16 && mpxls[j*mem_w + i].g < 16 && mpxls[j*mem_w + i].b < 16)return; // 黒なら終了
-      fulcrums[j*mem_w + i] = n;
-      FulLoops(i - 1, j, n);
-      FulLoops(i + 1, j, n);
-      FulLoops(i, j - 1, n);
-      FulLoops(i, j + 1, n);
+      // filled and near-black pixels. Cells wait on a stack of their own, so a large region
+      // cannot overflow the call stack.
+      var todo = new Stack<(int, int)>();
+      todo.Push((i, j));
+      while (todo.Count > 0){
+        (i, j) = todo.Pop();
+        if (i < 0 || j < 0 || j >= mem_h || i >= mem_w) continue; // 範囲外
+        if (fulcrums[j*mem_w + i] != 0) continue; // 記録されているなら終了
+        if (mpxls[j*mem_w + i].r < 16 && mpxls[j*mem_w + i].g < 16 && mpxls[j*mem_w + i].b < 16)continue; // 黒なら終了
+        fulcrums[j*mem_w + i] = n;
+        todo.Push((i - 1, j));
+        todo.Push((i + 1, j));
+        todo.Push((i, j - 1));
+        todo.Push((i, j + 1));
+      }
     }
     // メッシュ生成
 		private void MakeMesh()

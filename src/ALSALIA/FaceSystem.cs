@@ -182,9 +182,9 @@ namespace ALSALIA
                 for (int j = 0; j < format.faceRots.Length; j++)
                 {
                     int dif = Mathf.Abs((int)-_Rotate - format.faceRots[j] * k - (int)_plus);
-                    // Unlike the hair and leg searches, this line leaves dif unchanged, so the
-                    // face gap is not wrapped round 360.
-                    dif = 180 - (180 - dif);
+                    // Wraps the gap as the hair does; _plus can take it past 360, hence the
+                    // modulo.
+                    dif = 180 - Mathf.Abs(180 - dif % 360);
                     if (dif < dist)
                     {
                         nowRot = j;

@@ -42,5 +42,9 @@ namespace ALSALIA
             }
             Graphics.Blit(source, myRend);
         }
+        void OnDestroy()
+        {
+            Destroy(myRend);
+        }
     }
 }

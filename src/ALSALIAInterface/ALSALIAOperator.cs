@@ -84,6 +84,7 @@ namespace ALSALIAInterface{
 			var www = new WWW(filePath);
 			yield return www;
 			string kore = www.text;
+			www.Dispose();
 			var myMotion = LitJson.JsonMapper.ToObject<ALSALIA.MotionJson>(kore);
 			foreach(var s in myMotion.data){
 				// Add throws on a duplicate code. The first motion in the file starts at once,
