@@ -88,7 +88,8 @@ public class LoadingTests : World,IDisposable{
 		// one entry a column, whose span is over its height, row 0 included
 		Assert.Equal(8,arm.wcs.Length);
 		Assert.Equal(-0.01f,arm.wcs[0].r,4);
-		Assert.Equal((0.74f,0.375f),((float)Math.Round(arm.wcs[1].g,4),arm.wcs[1].a));
+		Assert.Equal(0.74f,arm.wcs[1].g,4);
+		Assert.Equal(0.375f,arm.wcs[1].a);
 		// a leg whose half of a row is empty ignores the other leg there
 		Assert.Equal(-0.01f,cloths.First(c => c.Pattern == CylPattern.LeftLeg).wcs[0].r,4);
 		Assert.Equal(-0.01f,cloths.First(c => c.Pattern == CylPattern.RightLeg).wcs[1].r,4);
