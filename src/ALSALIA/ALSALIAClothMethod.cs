@@ -55,11 +55,11 @@ namespace ALSALIA
             {
                 pxlFW = data.morphFrontTex.width;
                 pxlFH = data.morphFrontTex.height;
-                Color[] hk = data.morphFrontTex.GetPixels();
-                pxlFront = new float[hk.Length];
-                for (int i = 0; i < hk.Length; i++)
+                Color[] pixels = data.morphFrontTex.GetPixels();
+                pxlFront = new float[pixels.Length];
+                for (int i = 0; i < pixels.Length; i++)
                 {
-                    pxlFront[i] = hk[i].r;
+                    pxlFront[i] = pixels[i].r;
                 }
             }
 
@@ -67,11 +67,11 @@ namespace ALSALIA
             {
                 pxlBW = data.morphBackTex.width;
                 pxlBH = data.morphBackTex.height;
-                Color[] hk = data.morphBackTex.GetPixels();
-                pxlBack = new float[hk.Length];
-                for (int i = 0; i < hk.Length; i++)
+                Color[] pixels = data.morphBackTex.GetPixels();
+                pxlBack = new float[pixels.Length];
+                for (int i = 0; i < pixels.Length; i++)
                 {
-                    pxlBack[i] = hk[i].r;
+                    pxlBack[i] = pixels[i].r;
                 }
 
             }
@@ -123,15 +123,15 @@ namespace ALSALIA
             bone.Demand(this,ref mm);
             ((Component)outerRenderer).GetComponent<MeshFilter>().mesh = mm;
             ((Component)innerRenderer).GetComponent<MeshFilter>().mesh = mm;
-            int mppp = 20;
+            int rankStep = 20;
             // Legs shift order by 1 and other parts by 20, so arms and body jump whole layers when
             // they flip behind.
             if (pattern == CylPattern.LeftLeg || pattern == CylPattern.RightLeg)
             {
-                mppp = 1;
+                rankStep = 1;
             }
 
-            int i = bone.isUra * mppp;
+            int i = bone.isUra * rankStep;
 
             outerRenderer.material.SetInt("_Rank", depth + i);
             innerRenderer.material.SetInt("_Rank", -depth + i);
@@ -140,7 +140,7 @@ namespace ALSALIA
             // instead.
             if (far == 1)
             {
-                i = bone.isUra2 * mppp;
+                i = bone.isUra2 * rankStep;
             }
 
 
