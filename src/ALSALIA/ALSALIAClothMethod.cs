@@ -121,8 +121,8 @@ namespace ALSALIA
             }
 
             bone.Demand(this,ref mm);
-            ((Component)outerRenderer).GetComponent<MeshFilter>().mesh = mm;
-            ((Component)innerRenderer).GetComponent<MeshFilter>().mesh = mm;
+            outerRenderer.GetComponent<MeshFilter>().mesh = mm;
+            innerRenderer.GetComponent<MeshFilter>().mesh = mm;
             int rankStep = 20;
             // Legs shift order by 1 and other parts by 20, so arms and body jump whole layers when
             // they flip behind.
@@ -231,7 +231,7 @@ namespace ALSALIA
                     // For arms the spans run down a column, so they are divided by height.
                     wcs[i].r = ((float)pl) / height - 0.01f;
 
-                    if (i % 1 == 0 && pl > 40)
+                    if (pl > 40)
                     {
                         Debug.Log(i + ":" + l + "," + r);
                     }
@@ -345,7 +345,7 @@ namespace ALSALIA
                 for (; kp > 0; kp--)
                 {
                     var ii = ((float)qr) / height;
-                    wcs2[kp].g = Mathf.Pow(ii, 1.5f) * 1f;
+                    wcs2[kp].g = Mathf.Pow(ii, 1.5f);
                     qr++;
                 }
             }
