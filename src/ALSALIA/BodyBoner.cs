@@ -91,7 +91,7 @@ namespace ALSALIA
 			else
 			{ // 補正あり
 				// Puts the lowest base half a unit beyond c1, continuing the hip-to-c1 direction.
-				bases[0] = bases[1] + (bases[1] - bases[2]).normalized * 1f / 2f;
+				bases[0] = bases[1] + (bases[1] - bases[2]).normalized / 2f;
 			}
 			// 局所座標系に移行(turn)
 			for (int i = 0; i < 7; i++)
@@ -184,15 +184,15 @@ namespace ALSALIA
 
 				// Rotating the joint direction 90° about Z gives the sideways axis that the row is
 				// spread along.
-				Vector3 kkk = Quaternion.AngleAxis(90f, Vector3.forward) * qua * Vector3.forward * -ratio;
+				Vector3 sideAxis = Quaternion.AngleAxis(90f, Vector3.forward) * qua * Vector3.forward * -ratio;
 
 				for (int i2 = 0; i2 <= haba; i2++)
 				{ // 列ループ
-					// Column haba/2 sits on the spine line, and columns 0 and haba sit at ±kkk/2.
-					vertices[i * (haba + 1) + i2] = (kkk * (i2 - haba / 2f) / (float)haba) + bas;
-					nm[i * (haba + 1) + i2] = (((kkk * (i2 - haba / 2f) / (float)haba).normalized * ((Mathf.Abs(i2 - haba)) * 1f/ (float)haba)).normalized);
+					// Column haba/2 sits on the spine line, and columns 0 and haba sit at ±sideAxis/2.
+					vertices[i * (haba + 1) + i2] = (sideAxis * (i2 - haba / 2f) / (float)haba) + bas;
+					nm[i * (haba + 1) + i2] = (((sideAxis * (i2 - haba / 2f) / (float)haba).normalized * ((Mathf.Abs(i2 - haba)) * 1f/ (float)haba)).normalized);
 					// u runs from 0.25 to 0.75, so a row covers the middle half of the texture.
-					uv[i * (haba + 1) + i2] = new Vector2((i2) / (float)(haba * 2f) + 0.25f,j);
+					uv[i * (haba + 1) + i2] = new Vector2((i2) / (haba * 2f) + 0.25f,j);
 					// Tightness falls by 2 per unit of distance from the centre column. At the
 					// outer columns (distance 0.5) it drops by 1, clamped at 0.
 					tight[i * (haba + 1) + i2] = Mathf.Max(0, src.wcs[Mathf.Min(src.wcs.Length - 1, (int)(src.wcs.Length * j))].r - 2f * (Mathf.Abs(i2 - haba / 2f) / (float)haba));
@@ -271,28 +271,28 @@ namespace ALSALIA
 
 						// The drape offset is opposite to the interpolated helper vector, with y
 						// and x squeezed into a limited range.
-						Vector3 q11 = -vec[i];
-						q11.y = (q11.y + 0.15f) / 1.5f;
-						q11.x = Mathf.Clamp(q11.x, -0.55f, 0.55f);
+						Vector3 drape = -vec[i];
+						drape.y = (drape.y + 0.15f) / 1.5f;
+						drape.x = Mathf.Clamp(drape.x, -0.55f, 0.55f);
 
 
 						// A small time-based sine sway that varies with u.
-						q11.x += Mathf.Sin(ALSALIAStatics.Clock * 1f + uv[a].x * 60f) * 0.02f;
-						q11 *= uL[a];
+						drape.x += Mathf.Sin(ALSALIAStatics.Clock + uv[a].x * 60f) * 0.02f;
+						drape *= uL[a];
 						if (UnityEngine.Input.GetKeyDown(KeyCode.Y))
 						{
 						}
 
-						float s = Vector3.Dot(nm[a], q11);
+						float s = Vector3.Dot(nm[a], drape);
 
 						// Removes only the inward part of the offset beyond -tight along the
 						// normal, so the cloth cannot sink deeper than the tightness allows.
 						if (s < -tight[a])
 						{
-							q11 -= 1f * nm[a] * (s + tight[a]);
+							drape -= nm[a] * (s + tight[a]);
 						}
 
-						vertices[a] += q11;
+						vertices[a] += drape;
 					}
 				}
 			}
@@ -316,7 +316,7 @@ namespace ALSALIA
 			float sizx = 1f + 2f * _Open * j2.g;
 			float w = v.x * 2;
 
-			float a = 1 * sizx;
+			float a = sizx;
 			float b = 0;
 			float c = b;
 			float d = a;
