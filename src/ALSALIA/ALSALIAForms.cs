@@ -144,8 +144,8 @@ namespace ALSALIA{
 			// SKT is reset to identity so that its world rotation shows only the parent chain;
 			// half of the parent's tilt away from straight down is then applied back.
 			SKT.transform.localRotation = Quaternion.identity;
-			Vector3 fuichon = SKT.transform.rotation*Vector3.down;
-			float trueAngle = Mathf.Atan2(fuichon.y,fuichon.x)+90.0f*Mathf.Deg2Rad;
+			Vector3 downDir = SKT.transform.rotation*Vector3.down;
+			float trueAngle = Mathf.Atan2(downDir.y,downDir.x)+90.0f*Mathf.Deg2Rad;
 			SKT.transform.localEulerAngles = Vector3.forward*trueAngle*Mathf.Rad2Deg*0.5f;
 			
 			fRotY = Mathf.Lerp(oldRotsY,newRotsY,s);
@@ -236,7 +236,7 @@ namespace ALSALIA{
 			for(int i=0;i<formerc;i++){
 				// With interval 0.05 and speed 100 the factor is 0.5; the joint filters are
 				// clamped to 1, the other filters are not.
-				iirs[i].SetHz(1.0f*Mathf.Clamp01(interval*setting.speed*0.1f));
+				iirs[i].SetHz(Mathf.Clamp01(interval*setting.speed*0.1f));
 				}
 			offsetIIR.SetHz(setting.speed*interval*0.1f);
 			rotIIR.SetHz(setting.speed*interval*0.1f);
@@ -261,8 +261,8 @@ namespace ALSALIA{
 			NeckRotater = Vector3.Lerp(oldEulers[11],newEulers[11],s);
 
 			SKT.transform.localRotation = Quaternion.identity;
-			Vector3 fuichon = SKT.transform.rotation*Vector3.down;
-			float trueAngle = Mathf.Atan2(fuichon.y,fuichon.x)+90.0f*Mathf.Deg2Rad;
+			Vector3 downDir = SKT.transform.rotation*Vector3.down;
+			float trueAngle = Mathf.Atan2(downDir.y,downDir.x)+90.0f*Mathf.Deg2Rad;
 			SKT.transform.localEulerAngles = Vector3.forward*trueAngle*Mathf.Rad2Deg*0.5f;
 			
 			fRotY = Mathf.Lerp(oldRotsY,newRotsY,s);
