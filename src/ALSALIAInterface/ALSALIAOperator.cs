@@ -2,9 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using hoben = ALSALIA.MotionData;
 using pose = ALSALIA.PoseData;
-using ch = ALSALIA.ALSALIAFmtManager;
 
 
 namespace ALSALIAInterface{
@@ -24,7 +22,7 @@ namespace ALSALIAInterface{
 		[SerializeField]
 		ALSALIA.FaceSystem faceSystem;
 		
-		Dictionary<string,hoben> motionLib = new Dictionary<string,hoben>();
+		Dictionary<string,ALSALIA.MotionData> motionLib = new Dictionary<string,ALSALIA.MotionData>();
 		
 		public static ALSALIAOperator Create(Transform _parent = null){
 			// Expects a prefab named "ALSALIAMaster" under Resources that carries this component.
@@ -83,9 +81,9 @@ namespace ALSALIAInterface{
 			Debug.Log("load motions:"+filePath);
 			var www = new WWW(filePath);
 			yield return www;
-			string kore = www.text;
+			string json = www.text;
 			www.Dispose();
-			var myMotion = LitJson.JsonMapper.ToObject<ALSALIA.MotionJson>(kore);
+			var myMotion = LitJson.JsonMapper.ToObject<ALSALIA.MotionJson>(json);
 			foreach(var s in myMotion.data){
 				// Add throws on a duplicate code. The first motion in the file starts at once,
 				// facing right.
@@ -97,13 +95,13 @@ namespace ALSALIAInterface{
 		/// <summary>
 		/// Unknown codes are ignored with a warning, so the current motion keeps playing.
 		/// </summary>
-		private void DemandMotion(string kore,bool canRetry = false){
-			if(!motionLib.ContainsKey(kore)){
-				Debug.LogWarning("not found:"+kore);
+		private void DemandMotion(string code,bool canRetry = false){
+			if(!motionLib.ContainsKey(code)){
+				Debug.LogWarning("not found:"+code);
 				return;
 				}
 			demandRetry = canRetry;
-			demandMot = kore;
+			demandMot = code;
 			}
 		
 		[SerializeField]
