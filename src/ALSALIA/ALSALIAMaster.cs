@@ -139,7 +139,7 @@ namespace ALSALIA{
 			var s = Instantiate(hairPrefab).GetComponent<CalcHair>();
 			s.Limitter = data.limitter;
 			s.transform.SetParent(hairMaster);
-			s.transform.localScale = Vector3.Scale(new Vector3(1.0f,1.0f,1.0f),Vector3.one*10.0f/3.0f);
+			s.transform.localScale = Vector3.one*10.0f/3.0f;
 			s.transform.localPosition = Vector3.down*0.75f;
 			s.transform.localRotation = Quaternion.identity;
 			s.gameObject.SetActive(true);
@@ -159,14 +159,14 @@ namespace ALSALIA{
 			cloths.Add(s);
 			}
 		
-		public void SetMotion(MotionData kore,bool _isLeft){
+		public void SetMotion(MotionData motion,bool _isLeft){
 			isLeft = _isLeft;
 			isEditMode = false;
-			playMotion = kore;
+			playMotion = motion;
 			// timeOffset is in milliseconds and starts the clock partway into the first keyframe.
-			nowTime = kore.timeOffset*0.001f;
+			nowTime = motion.timeOffset*0.001f;
 			koma = 0;
-			nowPose = kore.poses[koma];
+			nowPose = motion.poses[koma];
 			forms.ChangeEuls(nowPose,isLeft);
 			}
 		
