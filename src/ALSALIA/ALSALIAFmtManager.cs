@@ -87,11 +87,11 @@ namespace ALSALIA
             }
             else
             {
-                WWW kt = new WWW(dirPath + filePath);
-                yield return kt;
+                WWW www = new WWW(dirPath + filePath);
+                yield return www;
 
-                var tex = kt.texture;
-                kt.Dispose();
+                var tex = www.texture;
+                www.Dispose();
                 // Add would throw on a duplicate key, which the ContainsKey check and the strictly
                 // sequential loads prevent.
                 texLib.Add(filePath, tex);
@@ -107,11 +107,11 @@ namespace ALSALIA
             // Substring throw.
             dirPath = filePath.Substring(0, filePath.LastIndexOf("/")) + "/";
 
-            WWW kaki = new WWW(filePath);
-            yield return kaki;
+            WWW www = new WWW(filePath);
+            yield return www;
 
-            string jsonSrc = kaki.text;
-            kaki.Dispose();
+            string jsonSrc = www.text;
+            www.Dispose();
 
             ALSALIAChara chara = JsonMapper.ToObject<ALSALIAChara>(jsonSrc);
             
