@@ -72,7 +72,7 @@ namespace ALSALIA
 		{
       imax = 0;
 	  // Turns the Z euler angle in degrees into radians, with its sign following masterFace.ihk.
-	  float ih = 1f * this.transform.eulerAngles.z * 0.017453292f * -masterFace.ihk;
+	  float ih = this.transform.eulerAngles.z * Mathf.Deg2Rad * -masterFace.ihk;
 		float ihb = -0.025f;
 
 			for (int i = 0; i < tate; i++)
@@ -145,7 +145,7 @@ namespace ALSALIA
 					{
 						// 計算方法 : 頂点(中心)を軸に回転させる
 						float q = Mathf.Atan2(ppp[p].x * -masterFace.ihk, ppp[p].y) + ih; // 回転角度
-						q += Mathf.Sin(ALSALIAStatics.Clock) * 4 * 0.017453292f * 0.5f + Mathf.Sin(mags[p] * 20f + ALSALIAStatics.Clock * 2f) * 0.5f * 0.017453292f;
+						q += Mathf.Sin(ALSALIAStatics.Clock) * 4 * Mathf.Deg2Rad * 0.5f + Mathf.Sin(mags[p] * 20f + ALSALIAStatics.Clock * 2f) * 0.5f * Mathf.Deg2Rad;
 						// Rotates the helper vector by angle q in 2D, then stretches its y by the
 						// distortion length. The length 0.4 gives a stretch of 1.
 						Vector3 q1 = new Vector3(rels[p].x * Mathf.Cos(q) + rels[p].y * Mathf.Sin(q), rels[p].x * -Mathf.Sin(q) + rels[p].y * Mathf.Cos(q), 0);
@@ -231,7 +231,7 @@ namespace ALSALIA
 					int p = i * yoko + j; // 位置
           // Grid spacing is 1 across and √3/2 down, scaled by 1/64. For example, row 1, column 0
           // maps to (0.433/64, 0.866/64).
-          Vector2 uvs=new Vector2((j+ ((i%2)*j3/2f)) * 1f, i*j3 * 1f)/64 ;
+          Vector2 uvs=new Vector2(j+ ((i%2)*j3/2f), i*j3)/64 ;
 
 					int mx = (int)Mathf.Clamp(uvs.x * morph.width, 0, morph.width - 1);
 					int my = (int)Mathf.Clamp(uvs.y * morph.height, 0, morph.height - 1);
@@ -277,11 +277,11 @@ namespace ALSALIA
 							if (j < yoko - 1 && i < tate - 1) { blends[p] = Mathf.Max(blends[p], blendsb[p + yoko + 1]); fulcrumInds[p] = Mathf.Max(fulcrumInds[p], fulcrumIndsb[p + yoko + 1]); }
 						}
 
-						Vector2 uvs = new Vector2((j + ((i % 2) * j3 / 2f)) * 1f, i * j3 * 1f) / 64;
+						Vector2 uvs = new Vector2(j + ((i % 2) * j3 / 2f), i * j3) / 64;
 						uv[p] = uvs;
 						// 計算方法 : 歪み度をもとにベース座標とルール座標の間を算出する。
 						Vector3 base1 = Vector2.Lerp(uvs, fulcrumdatails[fulcrumInds[p]], blends[p]); // ベース座標
-						bases[p] = (Vector3)base1;
+						bases[p] = base1;
 						rels[p] = new Vector3(uvs.x, uvs.y, 0) - bases[p]; // 移動補助ベクトル
 						bases[p] -= new Vector3(0.5f, 0.5f, 0); // オフセット
 						vertices[p] = bases[p]; // 頂点計算
