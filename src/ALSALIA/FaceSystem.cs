@@ -22,13 +22,13 @@ namespace ALSALIA
         private int nowPat;
         private bool blink = true;
         private int isCloser = 0;
-        public void SetBlink(bool _b)
+        public void SetBlink(bool _blink)
         {
-            blink=_b;
+            blink=_blink;
         }
-        public void SetPattern(int _a)
+        public void SetPattern(int _pattern)
         {
-            isCloser=_a;
+            isCloser=_pattern;
         }
         Mesh m;
         void Start()
@@ -75,13 +75,12 @@ namespace ALSALIA
         /// Setting the counter to zero makes the next free-running update draw a fresh blink
         /// interval.
         /// </summary>
-        public void CountReset(int a = 0)
+        public void CountReset(int count = 0)
         {
-            kcount = a;
+            kcount = count;
         }
         public void ManualUpdate(float _Rotate, float _plus)
         {
-            _Rotate = _Rotate;
 
             
             
