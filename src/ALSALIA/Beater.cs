@@ -7,7 +7,7 @@ namespace ALSALIA {
         /// Bobs by Sin(Clock) with an amplitude of 0.033 at ratio 1.
         /// </summary>
         public void Do() {
-            transform.localPosition = Quaternion.Inverse(transform.rotation) * new Vector3(0, 0 + Mathf.Sin(ALSALIAStatics.Clock) *0.1f, 0) * ratio * 0.33f;
+            transform.localPosition = Quaternion.Inverse(transform.rotation) * new Vector3(0, Mathf.Sin(ALSALIAStatics.Clock) *0.1f, 0) * ratio * 0.33f;
         }
     }
 }

@@ -104,7 +104,7 @@ namespace ALSALIA
 			for (int i = 0; i <= 6; i++)
 			{
 
-				var offset = Vector3.right * Mathf.Sin(ALSALIAStatics.Clock * 1f + i * Mathf.PI / 3) * 0.01f;
+				var offset = Vector3.right * Mathf.Sin(ALSALIAStatics.Clock + i * Mathf.PI / 3) * 0.01f;
 
 				// Lower rows read older history and sway more, e.g. at 60 fps row 6 reads age 30
 				// and moves by the full moveForce.
