@@ -18,7 +18,7 @@ namespace ALSALIA {
             faceRenderer.sortingLayerName = "Character";
             faceRenderer.sortingOrder = -1;
         }
-        private float ata;
+        private float angle;
         private Vector3 u;
         /// <summary>
         /// Only a Z rotation is set, so any tilt of the parent about X or Y is dropped. The -90
@@ -40,8 +40,8 @@ namespace ALSALIA {
                 u = Vector3.right;
             }
             u = transform.parent.rotation * u;
-            ata = Mathf.Atan2(u.y, u.x) * Mathf.Rad2Deg;
-            transform.eulerAngles = Vector3.forward * (ata - 90);
+            angle = Mathf.Atan2(u.y, u.x) * Mathf.Rad2Deg;
+            transform.eulerAngles = Vector3.forward * (angle - 90);
             // The child follows this object's x and y, with z held at 0.
             if(myChild == null) {
                 return;

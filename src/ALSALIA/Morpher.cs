@@ -45,14 +45,14 @@ namespace ALSALIA
             {
         		v = ALSALIAStatics.morphResetVec * 35f;
 
-                var dd = ALSALIAStatics.morphResetVec * limit;
+                var resetOffset = ALSALIAStatics.morphResetVec * limit;
 
-                rIIR.Hack(-dd);
+                rIIR.Hack(-resetOffset);
 
                 for (int i = 0; i < logs.Length; i++)
                 {
-                    logs[i] = -dd;
-                    pos = -dd;
+                    logs[i] = -resetOffset;
+                    pos = -resetOffset;
                 }
                 return;
             }
@@ -73,12 +73,12 @@ namespace ALSALIA
                 var _mm = pos - transform.position
                   + 0f * ALSALIAStatics.air * Time.deltaTime * 4f * (1f + Mathf.Sin(ALSALIAStatics.Clock * 5f) * 0.1f);
 
-                var ahe = seeLimitter.TransformVector(Vector3.right);
-                var fff = Quaternion.FromToRotation(Vector3.right, ahe);
-                _mm = Quaternion.Inverse(fff) * _mm;
+                var limiterRight = seeLimitter.TransformVector(Vector3.right);
+                var toLimiter = Quaternion.FromToRotation(Vector3.right, limiterRight);
+                _mm = Quaternion.Inverse(toLimiter) * _mm;
                 if (_mm.x > 0)
                     _mm.x = 0;
-                _mm = fff * _mm;
+                _mm = toLimiter * _mm;
 
                 pos = transform.position + _mm;
 

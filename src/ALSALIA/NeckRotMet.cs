@@ -17,10 +17,10 @@ namespace ALSALIA
             // degrees.
             asd = transform.parent.rotation * Vector3.up;
             asd.z = 0;
-            var _asd = Mathf.Atan2(asd.y, asd.x) * Mathf.Rad2Deg;
-            _asd -= 90;
+            var angle = Mathf.Atan2(asd.y, asd.x) * Mathf.Rad2Deg;
+            angle -= 90;
             // Adds the form's neck offset.
-            transform.eulerAngles = Vector3.forward *  _asd + fms.NeckRotater;
+            transform.eulerAngles = Vector3.forward *  angle + fms.NeckRotater;
         }
     }
 }
