@@ -60,9 +60,9 @@ namespace ALSALIA
                 // the last bone mark.
                 float jRatio = ((float)i1 / tate) * 0.5f;
 
-                Vector3 k = GetBS(jRatio);
+                Vector3 point = GetBS(jRatio);
 
-                vertex[i1] = k;
+                vertex[i1] = point;
                 
             }
             // Two passes of a 1-2-1 blur round off the knee, with the end points held by clamping
@@ -86,17 +86,17 @@ namespace ALSALIA
                 while (j < 2 && jRatio > vdata[j + 1]) j++;
                 var distance = (jRatio - vdata[j]) / (vdata[j + 1] - vdata[j]);
 
-                Vector3 k = vertex[i1];
+                Vector3 point = vertex[i1];
 
-                Quaternion Z = Quaternion.Slerp(quaList[j], quaList[j + 1], distance);
-                float zr = Mathf.Lerp(ratioList[j], ratioList[j + 1], distance);
+                Quaternion rot = Quaternion.Slerp(quaList[j], quaList[j + 1], distance);
+                float ratio = Mathf.Lerp(ratioList[j], ratioList[j + 1], distance);
                 // Side direction: the tangent turned 90 degrees about Z, scaled by the unit ratio.
-                Vector3 Y = Quaternion.AngleAxis(90f, Vector3.forward) * Z * Vector3.forward * -zr;
+                Vector3 side = Quaternion.AngleAxis(90f, Vector3.forward) * rot * Vector3.forward * -ratio;
                 
                 for (int i = 0; i <= haba; i++)
                 {
                     // The strip is one fifth unit wide at most and centred on the bone line.
-                    vertices[i1 * (haba + 1) + i] = Y * (i - haba / 2f) / (haba * 5) + k;
+                    vertices[i1 * (haba + 1) + i] = side * (i - haba / 2f) / (haba * 5) + point;
                     uv[i1 * (haba + 1) + i] = new Vector2((i / (haba * 10.0f)) + (isRight ? 0.5f : 0.4f), jRatio);
 
                     colors[i1 * (haba + 1) + i] = new Color(1, 0, 0, 0f);
