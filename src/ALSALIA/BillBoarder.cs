@@ -46,9 +46,9 @@ namespace ALSALIA {
             if(myChild == null) {
                 return;
             }
-            Vector3 vector3 = transform.position;
-            vector3.z = 0;
-            myChild.transform.position = vector3;
+            Vector3 pos = transform.position;
+            pos.z = 0;
+            myChild.transform.position = pos;
         }
     }
 }

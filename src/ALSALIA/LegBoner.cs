@@ -26,8 +26,8 @@ namespace ALSALIA
         {
             int j = 0;
             while (j < 2 && jRatio > vdata[j + 1]) j++;
-            var distance = (jRatio - vdata[j]) / (vdata[j + 1] - vdata[j]);
-            return Vector3.LerpUnclamped(bases[j], bases[j + 1], distance);
+            var lerpRatio = (jRatio - vdata[j]) / (vdata[j + 1] - vdata[j]);
+            return Vector3.LerpUnclamped(bases[j], bases[j + 1], lerpRatio);
         }
         protected override void CalcVertices(ALSALIAClothMethod src)
         {
@@ -84,12 +84,12 @@ namespace ALSALIA
                 float jRatio = ((float)i1 / tate) * 0.5f;
                 
                 while (j < 2 && jRatio > vdata[j + 1]) j++;
-                var distance = (jRatio - vdata[j]) / (vdata[j + 1] - vdata[j]);
+                var lerpRatio = (jRatio - vdata[j]) / (vdata[j + 1] - vdata[j]);
 
                 Vector3 point = vertex[i1];
 
-                Quaternion rot = Quaternion.Slerp(quaList[j], quaList[j + 1], distance);
-                float ratio = Mathf.Lerp(ratioList[j], ratioList[j + 1], distance);
+                Quaternion rot = Quaternion.Slerp(quaList[j], quaList[j + 1], lerpRatio);
+                float ratio = Mathf.Lerp(ratioList[j], ratioList[j + 1], lerpRatio);
                 // Side direction: the tangent turned 90 degrees about Z, scaled by the unit ratio.
                 Vector3 side = Quaternion.AngleAxis(90f, Vector3.forward) * rot * Vector3.forward * -ratio;
                 
