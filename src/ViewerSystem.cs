@@ -466,7 +466,7 @@ public class ViewerSystem : MonoBehaviour
 
         yield return new WaitForSeconds(0.2f);
         doll.DirectMotion = motionLib[toNum];
-        int cccc = 0;
+        int framesLeft = 0;
         // Blink is reset with the index of each image, for images 0, 1, 2 and so on, before that
         // image is captured.
         doll.BlinkReset(0);
@@ -480,7 +480,7 @@ public class ViewerSystem : MonoBehaviour
                 }
                 yield return new WaitForEndOfFrame();
 
-                if (cccc == 0)
+                if (framesLeft == 0)
                 {
                     tex.ReadPixels(new Rect(256, 256, width, height), 0, 0);
                     tex.Apply();
@@ -492,9 +492,9 @@ public class ViewerSystem : MonoBehaviour
                     File.WriteAllBytes(mPath + ".png", bytes);
                     i++;
                     doll.BlinkReset(i);
-                    cccc = inter;
+                    framesLeft = inter;
                 }
-                cccc--;
+                framesLeft--;
                 yield return null;
             }
         }
@@ -544,7 +544,7 @@ public class ViewerSystem : MonoBehaviour
 
         yield return new WaitForSeconds(0.2f);
         doll.DirectMotion = motionLib[toNum];
-        int cccc = 0;
+        int framesLeft = 0;
         for (int i = 0; i < koma; )
         {
             while (ALSALIAMaster.idleCount != 0)
@@ -553,16 +553,16 @@ public class ViewerSystem : MonoBehaviour
             }
             yield return new WaitForEndOfFrame();
 
-            if (cccc == 0)
+            if (framesLeft == 0)
             {
                 texes[i].ReadPixels(new Rect(256, 256, width, height), 0, 0);
                 texes[i].Apply();
 
-                cccc = inter;
+                framesLeft = inter;
                 i++;
                 doll.BlinkReset(i);
             }
-            cccc--;
+            framesLeft--;
             yield return null;
         }
         var maxTex = new Texture2D(width * koma, height, TextureFormat.RGBA32, false);
