@@ -36,11 +36,11 @@ public class CH : MonoBehaviour
     {
         if (Input.GetKeyDown(KeyCode.A))
         {
-            StartCoroutine("ASD");
+            StartCoroutine("TurnAndCapture");
         }
     }
 
-    IEnumerator ASD()
+    IEnumerator TurnAndCapture()
     {
         int i = 0;
         // Turns one degree per frame and saves a screenshot every 10 degrees, 36 in all.

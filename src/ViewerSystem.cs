@@ -361,9 +361,9 @@ public class ViewerSystem : MonoBehaviour
     public void Prev()
     {
         if (doll == null) { return; }
-        StartCoroutine("PC");
+        StartCoroutine("PlayTransition");
     }
-    IEnumerator PC()
+    IEnumerator PlayTransition()
     {
         doll.DoubleMotion(motionLib[fromNum], motionLib[toNum]);
 
