@@ -121,14 +121,13 @@ public class MotionSystem : MonoBehaviour {
 	
 	}
 		
-	IEnumerator MakeDoll(string kore) {
+	IEnumerator MakeDoll(string folderName) {
 
 		doll = ALSALIAOperator.Create(null);
 		master = doll.GetComponent<ALSALIAMaster> ();
 		doll.transform.localScale = Vector3.one;
 		doll.transform.localPosition = Vector3.zero;
 
-		string folderName = kore;
 		string filePath = "file://" + Application.dataPath + "/../CharaData/" +folderName+"/data.json";
 
 		// The manager and UI are enabled only after loading finishes, so they never see a

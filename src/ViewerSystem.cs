@@ -204,7 +204,7 @@ public class ViewerSystem : MonoBehaviour
     }
 
 
-    IEnumerator MakeDoll(string kore)
+    IEnumerator MakeDoll(string folderName)
     {
         helpMessage.text = "キャラデータ読み込み中……";
         helpMessage.gameObject.SetActive(true);
@@ -216,7 +216,6 @@ public class ViewerSystem : MonoBehaviour
 
         doll.transform.localScale = Vector3.one;
         doll.transform.localPosition = Vector3.zero;
-        string folderName = kore;
 
         // The path is built from the data folder's parent, so CharaData must sit beside it. This
         // matches the relative "CharaData/" used in SetDropDown only when the working directory is
