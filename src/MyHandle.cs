@@ -16,21 +16,21 @@ public class MyHandle : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDrag
     public void OnDrag(PointerEventData eventData)
     {
         transform.position = Input.mousePosition;
-        var _a = transform.localPosition;
+        var _pos = transform.localPosition;
         // Radius snaps down to multiples of 12, up to 48; angle snaps down to 15-degree steps.
-        var _kore = Mathf.Min(48, _a.magnitude - Mathf.Repeat(_a.magnitude, 12f));
-        var _kara = Mathf.Atan2(_a.y, _a.x);
+        var _radius = Mathf.Min(48, _pos.magnitude - Mathf.Repeat(_pos.magnitude, 12f));
+        var _angle = Mathf.Atan2(_pos.y, _pos.x);
         // Adding 4π keeps the angle positive before snapping.
-        _kara += (Mathf.PI * 4f);
-        _kara -= Mathf.Repeat(_kara, Mathf.PI / 12f);
+        _angle += (Mathf.PI * 4f);
+        _angle -= Mathf.Repeat(_angle, Mathf.PI / 12f);
 
 
-        transform.localPosition = new Vector3(Mathf.Cos(_kara), Mathf.Sin(_kara), 0) * _kore;
+        transform.localPosition = new Vector3(Mathf.Cos(_angle), Mathf.Sin(_angle), 0) * _radius;
 
         if (!ii)
         {
             // Wind strength is radius/24, 0 to 2.
-            ALSALIA.ALSALIAStatics.air = transform.localPosition.normalized * _kore / 24f;
+            ALSALIA.ALSALIAStatics.air = transform.localPosition.normalized * _radius / 24f;
         }
     }
 
