@@ -232,10 +232,10 @@ public class ViewerSystem : MonoBehaviour
     /// </summary>
     public IEnumerator LoadMotion()
     {
-        string[] subFolders = Directory.GetFiles("MotionData/", "*.json", SearchOption.TopDirectoryOnly);
+        string[] files = Directory.GetFiles("MotionData/", "*.json", SearchOption.TopDirectoryOnly);
         List<Dropdown.OptionData> op = new List<Dropdown.OptionData>();
 
-        foreach (string mm in subFolders)
+        foreach (string mm in files)
         {
             // Loaded one file at a time. Because each file waits on the previous one, motion
             // indices follow the file order returned by GetFiles and then the order inside each
