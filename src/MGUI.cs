@@ -26,10 +26,10 @@ public class MGUI : MonoBehaviour {
         // Entry 0 is the placeholder; clibs and options share indices.
         clibs.Add( "choose a character" );
         options.Add( new Dropdown.OptionData( "choose a character" ) );
-        foreach( var kore in Directory.GetDirectories( "CharaData/", "*", SearchOption.AllDirectories ) ) {
-            if( File.Exists( kore + "/data.json" ) ) {
-                clibs.Add( kore.Substring( 10 ) );
-                options.Add( new Dropdown.OptionData( kore.Substring( 10 ) ) );
+        foreach( var dir in Directory.GetDirectories( "CharaData/", "*", SearchOption.AllDirectories ) ) {
+            if( File.Exists( dir + "/data.json" ) ) {
+                clibs.Add( dir.Substring( 10 ) );
+                options.Add( new Dropdown.OptionData( dir.Substring( 10 ) ) );
             }
         }
         selector.options = options;

@@ -86,14 +86,14 @@ public class MotionSystem : MonoBehaviour {
 		Dropdown.OptionData choose = new Dropdown.OptionData("choose a character");
 		options.Add (choose);
 
-		string[] c = Directory.GetDirectories ("CharaData/", "*",SearchOption.AllDirectories);
+		string[] dirs = Directory.GetDirectories ("CharaData/", "*",SearchOption.AllDirectories);
 
-		foreach(var kore in c){
+		foreach(var dir in dirs){
 			// Only folders holding data.json are listed as characters.
-			if (File.Exists (kore + "/data.json")) {
+			if (File.Exists (dir + "/data.json")) {
 				// Substring(10) strips the "CharaData/" prefix.
-				clibs.Add (kore.Substring (10));
-				Dropdown.OptionData oneOption = new Dropdown.OptionData (kore.Substring(10));
+				clibs.Add (dir.Substring (10));
+				Dropdown.OptionData oneOption = new Dropdown.OptionData (dir.Substring(10));
 				options.Add (oneOption);
 			}
 				
