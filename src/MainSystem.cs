@@ -12,8 +12,8 @@ public class MainSystem : MonoBehaviour {
         Screen.SetResolution( 1024, 640, false );
     }
 
-    public void Run( string kore ) {
-        suzuran.Run( kore );
+    public void Run( string folderName ) {
+        suzuran.Run( folderName );
     }
 
     void Update() {
