@@ -54,8 +54,7 @@ public class MotionManager : MonoBehaviour
     {
         if (master == null) return;
         // The whole pose is written to the clipboard as JSON.
-        var ss = LitJson.JsonMapper.ToJson(master.data);
-        GUIUtility.systemCopyBuffer = ss;
+        GUIUtility.systemCopyBuffer = LitJson.JsonMapper.ToJson(master.data);
         helpMessage.gameObject.SetActive(true);
         helpMessage.text = "クリップボードへ現在のモーションデータを書き出しました。";
 
