@@ -42,8 +42,8 @@ public class Attacker : MonoBehaviour {
     /// <summary>
     /// Processing when you stay!
     /// </summary>
-    private void OnTriggerStay( Collider kore ) {
-        Battler dst = kore.GetComponent<Battler>();
+    private void OnTriggerStay( Collider other ) {
+        Battler dst = other.GetComponent<Battler>();
         if( dst == null ) {
             return;
         }
@@ -62,13 +62,13 @@ public class Attacker : MonoBehaviour {
 
         if( myLive != null ) {
             // Knockback x is mirrored when the owner faces Dir true, so blow (2,1) becomes (-2,1).
-            dst.myLive.DamageWork( Vector2.Scale( blow, new Vector2( myLive.Dir ? -1 : 1, 1 ) ) * 1f );
+            dst.myLive.DamageWork( Vector2.Scale( blow, new Vector2( myLive.Dir ? -1 : 1, 1 ) ) );
             // The owner also freezes for stop seconds; a Bullet destroys itself here instead.
             myLive.FeedBack( stop );
         } else {
             // Without an owner the blow is applied unmirrored and nothing freezes on the attacker
             // side.
-            dst.myLive.DamageWork( Vector2.Scale( blow, new Vector2( 1, 1 ) ) * 1f );
+            dst.myLive.DamageWork( blow );
         }
     }
 }
