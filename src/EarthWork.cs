@@ -5,11 +5,11 @@ using UnityEngine;
 /// </summary>
 public class EarthWork : MonoBehaviour {
 
-    private void OnCollisionStay( Collision kore ) {
-        Lives m = kore.gameObject.GetComponent<Lives>();
-        if( m == null ) {
+    private void OnCollisionStay( Collision collision ) {
+        Lives lives = collision.gameObject.GetComponent<Lives>();
+        if( lives == null ) {
             return;
         }
-        m.EarthWork();
+        lives.EarthWork();
     }
 }

@@ -3,7 +3,7 @@ using UnityEngine;
 public class Fire1 : Bullet {
 
     public float mx, my;
-    float ml;
+    float elapsed;
     float mysp = 0.25f;
 
     protected override void EachWork() {
@@ -13,9 +13,9 @@ public class Fire1 : Bullet {
         // Speed grows by 30 per second while the lerp pulls it back, so the speed first rises then
         // fades.
         mysp += 30 * Time.deltaTime;
-        ml += Time.deltaTime;
+        elapsed += Time.deltaTime;
         // Scales in over 1/6 second and flips with dir.
-        transform.localScale = new Vector3( 3 * ( dir ? 1 : -1 ), 2.25f, 3 ) * Mathf.Clamp01( ml * 6 );
+        transform.localScale = new Vector3( 3 * ( dir ? 1 : -1 ), 2.25f, 3 ) * Mathf.Clamp01( elapsed * 6 );
 
         mysp = Mathf.Lerp( mysp, 0, Time.deltaTime * 1.5f );
 
