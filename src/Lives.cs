@@ -36,10 +36,10 @@ public class Lives : MonoBehaviour {
     /// <summary>
     /// ネチネチやーめーろー。
     /// </summary>
-    /// <param name="kore">あたったコライダー</param>
+    /// <param name="attacker">あたったコライダー</param>
     /// <param name="interval">ネチネチを開始する間隔。</param>
     /// <returns>素直にやられたい場合はtrue</returns>
-    public bool CheckLog( Attacker kore, float interval ) {
+    public bool CheckLog( Attacker attacker, float interval ) {
         //古いエントリは削除する
         while( hitLog.Count > 0 && hitLog.First.Value.t < Time.realtimeSinceStartup ) {
             // Intervals differ, so an expired entry can still sit behind the front one; the
@@ -48,8 +48,8 @@ public class Lives : MonoBehaviour {
         }
 
         //被ダメリストに登録があり場合はfalseを返す
-        foreach( ATT v in hitLog ) {
-            if( kore == v.kore && v.t >= Time.realtimeSinceStartup ) {
+        foreach( ATT entry in hitLog ) {
+            if( attacker == entry.attacker && entry.t >= Time.realtimeSinceStartup ) {
                 return false;
             }
         }
@@ -57,7 +57,7 @@ public class Lives : MonoBehaviour {
         // A new attacker is logged until now plus interval; interval 1 allows one hit per second.
         ATT a = new ATT();
         a.t = Time.realtimeSinceStartup + interval;
-        a.kore = kore;
+        a.attacker = attacker;
         hitLog.AddLast( a );    //エントリ追加。
 
         return true;
@@ -157,7 +157,7 @@ public class Lives : MonoBehaviour {
 
     /// <remarks>アタッカー判定の紐付け</remarks>
     private class ATT {
-        public Attacker kore;
+        public Attacker attacker;
         public float t;
     }
 }
