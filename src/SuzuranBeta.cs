@@ -61,8 +61,8 @@ public class SuzuranBeta : Lives {
     /// <summary>
     /// folderName is set before the coroutine starts because LoadMethod reads it to build the path.
     /// </summary>
-    public void Run(string kore) {
-        folderName = kore;
+    public void Run(string folder) {
+        folderName = folder;
         // A new pick replaces the character before it.
         if (mOperator != null) {
             Destroy(mOperator.gameObject);
@@ -109,29 +109,29 @@ public class SuzuranBeta : Lives {
     /// fires from 0.65 up, standing from 0.95.
     /// </summary>
     private void TestShot() {
-        var vv = Instantiate(bulletPrefabs[0]);
-        vv.SetActive(true);
+        var bullet = Instantiate(bulletPrefabs[0]);
+        bullet.SetActive(true);
         if (Input.GetKey(KeyCode.DownArrow)) {
-            vv.transform.position = transform.position + Vector3.right * (dir ? -1 : 1) * 0.75f + Vector3.up * 0.65f;
+            bullet.transform.position = transform.position + Vector3.right * (dir ? -1 : 1) * 0.75f + Vector3.up * 0.65f;
 
         } else {
-            vv.transform.position = transform.position + Vector3.right * (dir ? -1 : 1) * 0.75f + Vector3.up * 0.95f;
+            bullet.transform.position = transform.position + Vector3.right * (dir ? -1 : 1) * 0.75f + Vector3.up * 0.95f;
         }
         // The prefab must carry both Lives and Fire1, or GetComponent returns null here.
-        vv.GetComponent<Lives>().Dir = dir;
-        vv.GetComponent<Fire1>().mx = dir ? -1 : 1;
-        vv.GetComponent<Fire1>().my = 0;
+        bullet.GetComponent<Lives>().Dir = dir;
+        bullet.GetComponent<Fire1>().mx = dir ? -1 : 1;
+        bullet.GetComponent<Fire1>().my = 0;
     }
 
     private void TestShotJ() {
-        var vv = Instantiate(bulletPrefabs[1]);
-        vv.SetActive(true);
+        var bullet = Instantiate(bulletPrefabs[1]);
+        bullet.SetActive(true);
 
-        vv.transform.position = transform.position + Vector3.right * (dir ? -1 : 1) * 0.75f + Vector3.up * 0.85f;
+        bullet.transform.position = transform.position + Vector3.right * (dir ? -1 : 1) * 0.75f + Vector3.up * 0.85f;
         // The int overload of Random.Range excludes its max, so the spread is whole degrees from
         // -15 to 14, at speed 10.
-        vv.GetComponent<Bullet>().V = Quaternion.Euler(Vector3.forward * Random.Range(-15, 15)) * new Vector3(dir ? -1 : 1, 0) * 10;
-        vv.GetComponent<Lives>().Dir = dir;
+        bullet.GetComponent<Bullet>().V = Quaternion.Euler(Vector3.forward * Random.Range(-15, 15)) * new Vector3(dir ? -1 : 1, 0) * 10;
+        bullet.GetComponent<Lives>().Dir = dir;
     }
 
     protected override void EachWork() {
@@ -449,13 +449,13 @@ public class SuzuranBeta : Lives {
         if (Input.GetKeyDown(KeyCode.UpArrow)) {
             beforeUp = Time.realtimeSinceStartup;
         }
-        LastMethod();
+        ApplyTiltAndShadow();
     }
 
     /// <summary>
     /// Tilts the whole body by the model's Rot while eee stays at world zero rotation.
     /// </summary>
-    private void LastMethod() {
+    private void ApplyTiltAndShadow() {
         float m = mOperator.Rot;
         GetComponent<CapsuleCollider>().center = new Vector3(0, 0.75f, 0) - mOperator.Offset * 0;
         shadow.offset = -Vector3.Scale(mOperator.Offset, Vector3.right);
