@@ -39,7 +39,7 @@ public class ssc528 : MonoBehaviour
     {
         CalcWidthMap();
 
-		StartCoroutine("AAA");
+		StartCoroutine("Turn");
 
       
     }
@@ -51,7 +51,7 @@ public class ssc528 : MonoBehaviour
         }
     }
 
-	IEnumerator AAA()
+	IEnumerator Turn()
 	{
 		var count = 0;
 		var tex = new Texture2D(256, 256, TextureFormat.RGB24, false);
