@@ -184,9 +184,9 @@ public class sc528 : MonoBehaviour
                 }
 
 
-                var ABCD = Mathf.Abs(s - t);
+                var frontWidth = Mathf.Abs(s - t);
                 // Width as a plain fraction of W, less 0.01; e.g. W=256, s=64, t=192 gives 0.49.
-                wcs[i].r = (float)ABCD / W - 0.01f;
+                wcs[i].r = (float)frontWidth / W - 0.01f;
                 wcs[i].b = (s + t) / 2f / W;
 
 
@@ -211,8 +211,8 @@ public class sc528 : MonoBehaviour
                         }
                     }
 
-                    var mm = Mathf.Abs(u - v);
-                    wcs[i].g = (float)mm / W - 0.01f;
+                    var sideWidth = Mathf.Abs(u - v);
+                    wcs[i].g = (float)sideWidth / W - 0.01f;
 
 					wcs[i].a = (u + v) / 2f / W;
                 }

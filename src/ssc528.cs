@@ -188,8 +188,8 @@ public class ssc528 : MonoBehaviour
 
                 // Width as a fraction of the texture, less 0.01; e.g. W=256, s=64, t=192 gives
                 // 0.49. b holds the centre, 0.5 there.
-                var ABCD = Mathf.Abs(s - t);
-                wcs[i].r = ABCD / (W * 0.5f) / 2f - 0.01f;
+                var frontWidth = Mathf.Abs(s - t);
+                wcs[i].r = frontWidth / (W * 0.5f) / 2f - 0.01f;
                 wcs[i].b = (s + t) / 2f / W;
 
 
@@ -216,8 +216,8 @@ public class ssc528 : MonoBehaviour
                         }
                     }
 
-                    var mm = Mathf.Abs(u - v);
-                    wcs[i].g = mm / (W * 0.5f) / 2f - 0.01f;
+                    var sideWidth = Mathf.Abs(u - v);
+                    wcs[i].g = sideWidth / (W * 0.5f) / 2f - 0.01f;
                     wcs[i].a = (u + v) / 2f / W;
 
                 }
