@@ -160,7 +160,7 @@ public class sc528 : MonoBehaviour
                 var v = W/2; 
                 // The right leg scans from the middle rightwards and the left leg from the middle
                 // leftwards, so the other leg is not counted.
-                for (var j = (int)(pattern == CylPattern.RightLeg ? W / 2 : 0);
+                for (var j = (pattern == CylPattern.RightLeg ? W / 2 : 0);
                     j < (pattern == CylPattern.LeftLeg ? W / 2 + 1 : W);
                     j++)
                 {
@@ -171,7 +171,7 @@ public class sc528 : MonoBehaviour
                     }
                 }
 
-                for (var j = (int)(pattern == CylPattern.LeftLeg ? W / 2 : W - 1);
+                for (var j = (pattern == CylPattern.LeftLeg ? W / 2 : W - 1);
                     j >= (pattern == CylPattern.RightLeg ? W / 2 : 0);
                     j--)
                 {
