@@ -36,16 +36,16 @@ public class CaptureMachine : MonoBehaviour
         var endTime = Time.realtimeSinceStartup + sec;
 
 
-		 float nn = Time.realtimeSinceStartup;
-		int cc = 1;
+		 float nextLogTime = Time.realtimeSinceStartup;
+		int elapsedSeconds = 1;
         for (; Time.realtimeSinceStartup < endTime; )
         {
 			// Logs the elapsed seconds once per second.
-			if(nn < Time.realtimeSinceStartup)
+			if(nextLogTime < Time.realtimeSinceStartup)
 			{
-				Debug.Log(cc);
-				nn += 1;
-				cc +=1;
+				Debug.Log(elapsedSeconds);
+				nextLogTime += 1;
+				elapsedSeconds +=1;
 			}
 			
 
