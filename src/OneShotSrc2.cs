@@ -11,14 +11,14 @@ public class OneShotSrc2 : MonoBehaviour {
     {
     }
 
-	public void PlaySE(AudioClip kore, bool is3d) {
+	public void PlaySE(AudioClip clip, bool is3d) {
 
 		//3D音源は生成時に指定します
 
 		GetComponent<AudioSource>().spatialBlend = is3d ? 1f : 0f;
 		// Needs an AudioSource on this object, which Sound2 adds to the template it clones.
-		GetComponent<AudioSource>().PlayOneShot(kore);
+		GetComponent<AudioSource>().PlayOneShot(clip);
 		// The extra 0.1 seconds keeps the tail from being cut when the object is destroyed.
-		Destroy(gameObject, kore.length+0.1f);
+		Destroy(gameObject, clip.length+0.1f);
 	}
 }

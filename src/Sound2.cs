@@ -51,13 +51,13 @@ public class Sound2 : MonoBehaviour
         self.LoadSE(seName);
     }
 
-    public static void PlaySE(AudioClip kore,bool beyond=true){
+    public static void PlaySE(AudioClip clip,bool beyond=true){
         if (self == null)
         {
             MakeMe();
         }
 
-        self._PlaySE(kore,false, Vector3.zero,beyond);
+        self._PlaySE(clip,false, Vector3.zero,beyond);
     }
 
     /// <summary>
@@ -163,14 +163,14 @@ public class Sound2 : MonoBehaviour
     {
         if (!seList.ContainsKey(seName))
         {
-            var kore = Resources.Load("Sounds/"+seName) as AudioClip;
+            var clip = Resources.Load("Sounds/"+seName) as AudioClip;
 
-            if (kore == null)
+            if (clip == null)
             {
                 Debug.Log("cannot find se:" + seName);
                 return;
             }
-            seList.Add(seName, kore);
+            seList.Add(seName, clip);
         }
     }
 
@@ -182,17 +182,17 @@ public class Sound2 : MonoBehaviour
         //音源ゲームオブジェクト生成
 
         //3Dサウンドかどうかは引数ではいただけない事象
-        GameObject kore = Instantiate(audioObj, pos, Quaternion.identity) as GameObject;
-        kore.hideFlags = HideFlags.HideInHierarchy;
+        GameObject obj = Instantiate(audioObj, pos, Quaternion.identity) as GameObject;
+        obj.hideFlags = HideFlags.HideInHierarchy;
         if (beyond)
         {
-            DontDestroyOnLoad(kore);
+            DontDestroyOnLoad(obj);
         }
-        kore.GetComponent<OneShotSrc2>().PlaySE(seList[seName], is3d);
+        obj.GetComponent<OneShotSrc2>().PlaySE(seList[seName], is3d);
         
     }
 
-    private void _PlaySE(AudioClip kore, bool is3d, Vector3 pos,bool beyond)
+    private void _PlaySE(AudioClip clip, bool is3d, Vector3 pos,bool beyond)
     {
 
         var obj = Instantiate(audioObj, pos, Quaternion.identity) as GameObject;
@@ -201,7 +201,7 @@ public class Sound2 : MonoBehaviour
             DontDestroyOnLoad(obj);
         }
         obj.hideFlags = HideFlags.HideInHierarchy;
-        obj.GetComponent<OneShotSrc2>().PlaySE(kore, is3d);
+        obj.GetComponent<OneShotSrc2>().PlaySE(clip, is3d);
 
     }
 
