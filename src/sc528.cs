@@ -226,7 +226,7 @@ public class sc528 : MonoBehaviour
             }
         }
 
-		var ii = 1f;
+		var ratio = 1f;
 
 
 
@@ -252,8 +252,8 @@ public class sc528 : MonoBehaviour
         outerRenderer.material.SetTexture("_OpenMap", tex2);
         innerRenderer.material.SetTexture("_OpenMap", tex2);
 
-        outerRenderer.material.SetFloat("_Ratio", ii);
-        innerRenderer.material.SetFloat("_Ratio", ii);
+        outerRenderer.material.SetFloat("_Ratio", ratio);
+        innerRenderer.material.SetFloat("_Ratio", ratio);
         outerRenderer.material.SetInt("_Rank", depth);
         innerRenderer.material.SetInt("_Rank", -depth);
         outerRenderer.material.SetInt("_VINV", vi);

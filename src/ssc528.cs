@@ -230,7 +230,7 @@ public class ssc528 : MonoBehaviour
             }
         }
 
-		var ii = 1f;
+		var ratio = 1f;
 
 
 
@@ -258,8 +258,8 @@ public class ssc528 : MonoBehaviour
         outerRenderer.material.SetTexture("_OpenMap", tex2);
         innerRenderer.material.SetTexture("_OpenMap", tex2);
 
-        outerRenderer.material.SetFloat("_Ratio", ii);
-        innerRenderer.material.SetFloat("_Ratio", ii);
+        outerRenderer.material.SetFloat("_Ratio", ratio);
+        innerRenderer.material.SetFloat("_Ratio", ratio);
         outerRenderer.material.SetInt("_Rank", depth);
         innerRenderer.material.SetInt("_Rank", -depth);
         outerRenderer.material.SetInt("_VINV", vi);
