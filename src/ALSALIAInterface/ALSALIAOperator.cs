@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using pose = ALSALIA.PoseData;
-
 
 namespace ALSALIAInterface{
 	/// <summary>
