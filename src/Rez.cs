@@ -28,7 +28,7 @@ public class Rez : MonoBehaviour {
 
     private string motherPath;
     private static Rez self;
-    private AssetBundle localKore;
+    private AssetBundle localBundle;
 
     private float oldTime;
     private float startTime;
@@ -103,17 +103,17 @@ public class Rez : MonoBehaviour {
         }
     }
 
-    public static void LoadJson(string kore){
-        self.motherPath = kore;
+    public static void LoadJson(string path){
+        self.motherPath = path;
         var text = Resources.Load(self.motherPath + "/sound/main") as TextAsset;
         self.data = JsonMapper.ToObject<RezData>(text.text);
         self.LoadClips();
     }
 
-    public static void LoadJsonFromAssetBundle(AssetBundle kore)
+    public static void LoadJsonFromAssetBundle(AssetBundle bundle)
     {
-        self.localKore = kore;
-        var text = kore.LoadAsset<TextAsset>("main");
+        self.localBundle = bundle;
+        var text = bundle.LoadAsset<TextAsset>("main");
         self.data = JsonMapper.ToObject<RezData>(text.text);
         self.LoadClipsFromAssetBundle();
     }
@@ -143,13 +143,13 @@ public class Rez : MonoBehaviour {
             //プリロード済み
             return;
         }
-        var kore = localKore.LoadAsset<AudioClip>(file) as AudioClip;
+        var clip = localBundle.LoadAsset<AudioClip>(file) as AudioClip;
 
-        if (kore == null)
+        if (clip == null)
         {
             return;
         }
-        clips.Add(tag, kore);
+        clips.Add(tag, clip);
 
     }
 
@@ -162,12 +162,12 @@ public class Rez : MonoBehaviour {
 			//プリロード済み
 			return;
 		}
-        var kore = Resources.Load(motherPath + "/sound/" + file) as AudioClip;
+        var clip = Resources.Load(motherPath + "/sound/" + file) as AudioClip;
 
-        if(kore == null){
+        if(clip == null){
             return;
         }
-        clips.Add(tag, kore);
+        clips.Add(tag, clip);
 	}
 
 	private void LoadClips() {
@@ -293,14 +293,14 @@ public class Rez : MonoBehaviour {
         BGMTask();
 
 
-        foreach (var kore in rezList)
+        foreach (var task in rezList)
         {
-            var rt = kore.Value;
+            var rt = task.Value;
             if (rt.count <= 0) continue;
             //BGMでもしたようなことをする
             if(GetPulse(rt.seq))
             {
-                Sound2.PlaySE(clips[kore.Key], true);
+                Sound2.PlaySE(clips[task.Key], true);
                 rt.count--;
             }
 

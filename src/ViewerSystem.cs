@@ -60,9 +60,9 @@ public class ViewerSystem : MonoBehaviour
         helpMessage.text = "現在の設定でプレビュー再生します。";
         helpMessage.gameObject.SetActive(true);
     }
-    public void FreeHelp(string kore)
+    public void FreeHelp(string text)
     {
-        helpMessage.text = kore;
+        helpMessage.text = text;
         helpMessage.gameObject.SetActive(true);
     }
     /// <summary>

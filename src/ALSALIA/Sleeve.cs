@@ -25,9 +25,9 @@ namespace ALSALIA
 
         private Mesh m;
         private Vector3[] vertices = new Vector3[21];
-		public void SetTex(Texture2D kore)
+		public void SetTex(Texture2D tex)
 		{
-			GetComponent<MeshRenderer>().material.SetTexture("_MainTex", kore);
+			GetComponent<MeshRenderer>().material.SetTexture("_MainTex", tex);
 		}
 
 
